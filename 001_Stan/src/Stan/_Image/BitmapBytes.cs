@@ -1,0 +1,212 @@
+using System;
+using System.Drawing;
+using System.Drawing.Imaging;
+
+namespace Stan._Image
+{
+  public static class BitmapBytes
+  {
+    /// <summary>
+    /// Returns a row-major array of width * height values holding one byte per pixel shifted into
+    /// bits 8..15.
+    /// </summary>
+    public static unsafe uint[] GetWords32(Bitmap input)
+    {
+      int w = input.Width;
+      // h is the total pixel count, not the height.
+      int h = input.Width * input.Height;
+
+      BitmapData data1 = input.LockBits(
+              new Rectangle(0, 0, input.Width, input.Height),
+              ImageLockMode.ReadOnly, input.PixelFormat);
+
+      uint[] bytes = new uint[h];
+
+      // Only 24bpp, 8bpp indexed and 32bpp ARGB are read; for any other format every value stays
+      // 0.
+      if (input.PixelFormat == System.Drawing.Imaging.PixelFormat.Format24bppRgb)
+      {
+        int dims = data1.Stride - w * 3;
+
+        byte* imgPtr = (byte*)(data1.Scan0.ToPointer());
+
+        for (int i = 0; i < h; i++)
+        {
+          // Takes the first byte of each pixel, which is blue in GDI+ 24bpp layout, as the gray
+          // level.
+          bytes[i] = (uint)(*imgPtr << 8);
+          imgPtr += 3;
+          // Skip the row padding after the last pixel of each row.
+          if ((i + 1) % w == 0) { imgPtr += dims; }
+        }
+      }
+
+      // For 8bpp indexed, the palette index itself is stored, not the palette colour.
+      if (input.PixelFormat == System.Drawing.Imaging.PixelFormat.Format8bppIndexed)
+      {
+        int dims = data1.Stride - w;
+
+        byte* imgPtr = (byte*)(data1.Scan0.ToPointer());
+
+        for (int i = 0; i < h; i++)
+        {
+          bytes[i] = (uint)(*imgPtr << 8);
+          imgPtr += 1;
+          if ((i + 1) % w == 0) { imgPtr += dims; }
+        }
+      }
+
+      if (input.PixelFormat == System.Drawing.Imaging.PixelFormat.Format32bppArgb)
+      {
+        int dims = data1.Stride - w * 4;
+
+        byte* imgPtr = (byte*)(data1.Scan0.ToPointer());
+
+        for (int i = 0; i < h; i++)
+        {
+          // For 32bpp, the first byte is blue; alpha is ignored.
+          bytes[i] = (uint)(*imgPtr << 8);
+          imgPtr += 4;
+          if ((i + 1) % w == 0) { imgPtr += dims; }
+        }
+      }
+      // This is skipped if an exception occurs, which leaves the bitmap locked.
+      input.UnlockBits(data1);
+
+      return bytes;
+    }
+
+    /// <summary>
+    /// Same walk as GetWords32, storing 16-bit values; 255 &lt;&lt; 8 = 0xFF00 still fits.
+    /// </summary>
+    public static unsafe ushort[] GetWords16(Bitmap input)
+    {
+      int w = input.Width;
+      int h = input.Width * input.Height;
+
+      BitmapData data1 = input.LockBits(
+              new Rectangle(0, 0, input.Width, input.Height),
+              ImageLockMode.ReadOnly, input.PixelFormat);
+
+      ushort[] bytes = new ushort[h];
+
+      if (input.PixelFormat == System.Drawing.Imaging.PixelFormat.Format24bppRgb)
+      {
+        int dims = data1.Stride - w * 3;
+
+        byte* imgPtr = (byte*)(data1.Scan0.ToPointer());
+
+        for (int i = 0; i < h; i++)
+        {
+          bytes[i] = (ushort)(*imgPtr << 8);
+          imgPtr += 3;
+          if ((i + 1) % w == 0) { imgPtr += dims; }
+        }
+      }
+
+      if (input.PixelFormat == System.Drawing.Imaging.PixelFormat.Format8bppIndexed)
+      {
+        int dims = data1.Stride - w;
+
+        byte* imgPtr = (byte*)(data1.Scan0.ToPointer());
+
+        for (int i = 0; i < h; i++)
+        {
+          bytes[i] = (ushort)(*imgPtr << 8);
+          imgPtr += 1;
+          if ((i + 1) % w == 0) { imgPtr += dims; }
+        }
+      }
+
+      if (input.PixelFormat == System.Drawing.Imaging.PixelFormat.Format32bppArgb)
+      {
+        int dims = data1.Stride - w * 4;
+
+        byte* imgPtr = (byte*)(data1.Scan0.ToPointer());
+
+        for (int i = 0; i < h; i++)
+        {
+          bytes[i] = (ushort)(*imgPtr << 8);
+          imgPtr += 4;
+          if ((i + 1) % w == 0) { imgPtr += dims; }
+        }
+      }
+      input.UnlockBits(data1);
+
+      return bytes;
+    }
+
+    /// <summary>
+    /// Получить цветное изображение
+    /// </summary>
+    public static RGBPixel[] GetWordsColor(Bitmap input)
+    {
+
+
+      // Always returns null.
+      return null;
+    }
+
+    /// <summary>
+    /// Получить монохромное одноканальное изображение в Int32 
+    /// </summary>
+    /// <param name="input">Исходный битмап</param>
+    public static unsafe Int32[] GetWordsI32(Bitmap input)
+    {
+      int w = input.Width;
+      int h = input.Width * input.Height;
+
+      BitmapData data1 = input.LockBits(
+              new Rectangle(0, 0, input.Width, input.Height),
+              ImageLockMode.ReadOnly, input.PixelFormat);
+
+      Int32[] bytes = new Int32[h];
+
+    if (input.PixelFormat == System.Drawing.Imaging.PixelFormat.Format24bppRgb)
+    {
+      int dims = data1.Stride - w * 3;
+
+      byte* imgPtr = (byte*)(data1.Scan0.ToPointer());
+
+      for (int i = 0; i < h; i++)
+      {
+        bytes[i] = ((int)*imgPtr)<<8;
+        imgPtr += 3;
+        if ((i + 1) % w == 0) { imgPtr += dims; }
+      }
+    }
+
+    if (input.PixelFormat == System.Drawing.Imaging.PixelFormat.Format8bppIndexed)
+    {
+      int dims = data1.Stride - w;
+
+      byte* imgPtr = (byte*)(data1.Scan0.ToPointer());
+
+      for (int i = 0; i < h; i++)
+      {
+        bytes[i] = ((int)*imgPtr) << 8;
+        imgPtr += 1;
+        if ((i + 1) % w == 0) { imgPtr += dims; }          
+          }
+    }
+
+    if (input.PixelFormat == System.Drawing.Imaging.PixelFormat.Format32bppArgb)
+    {
+      int dims = data1.Stride - w * 4;
+
+      byte* imgPtr = (byte*)(data1.Scan0.ToPointer());
+
+      for (int i = 0; i < h; i++)
+      {
+        bytes[i] = ((int)*imgPtr) << 8;
+        imgPtr += 4;
+        if ((i + 1) % w == 0) { imgPtr += dims; }
+      }
+    }
+      input.UnlockBits(data1);
+
+      return bytes;
+    }
+
+  }
+}

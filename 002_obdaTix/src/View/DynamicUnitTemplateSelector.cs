@@ -1,0 +1,25 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace obdaTix.View
+{
+    public class DynamicUnitTemplateSelector : DataTemplateSelector
+    {
+        public override DataTemplate SelectTemplate(
+          Object item, DependencyObject container)
+        {
+            FrameworkElement el = container as FrameworkElement;
+            if (el != null &&  item != null && item is ViewModel.Setting)
+            {
+                ViewModel.Setting tsk = item as ViewModel.Setting;
+                // The key is the setting's DisplayUnitsAs followed by "Template". FindResource
+                // throws when no resource has that key.
+                return el.FindResource(tsk.DisplayUnitsAs + "Template"
+                  ) as DataTemplate;
+            }
+
+            return null;
+        }
+    }
+}
