@@ -140,7 +140,11 @@ namespace Stan.Controls
             // Top is 100 plus num times the form's height, so the boxes stack; with Height 52 and
             // num 2, Top is 204.
             if (num != -1)
+            {
+                // A form placed by Windows ignores Location; Manual keeps the slot's place.
+                StartPosition = FormStartPosition.Manual;
                 Location = new System.Drawing.Point((parent.Size.Width + parent.Location.X - this.Size.Width)/2, (this.Height * num) + 100);
+            }
         }
     }
 }

@@ -59,12 +59,14 @@ namespace Stan.Tools
       if (!isExist)
       {
         SQLiteCommand myAdoSqlCommand = new SQLiteCommand(connection);
-        // date is the primary key, so inserting two records with the same date fails.
+        // date is unique, so inserting two records with the same date fails; num_auto is the
+        // number the database gives each row.
         myAdoSqlCommand.CommandText = "CREATE TABLE " + dbTable+ @" (
                      [num] INTEGER  NOT NULL,
+                     [num_auto] INTEGER PRIMARY KEY AUTOINCREMENT,
                      [path] char(100) NOT NULL,
                      [Name] char(20) NOT NULL,
-                     [date] INTEGER PRIMARY KEY NOT NULL,
+                     [date] INTEGER UNIQUE NOT NULL,
                      [time] TIMESTAMP DEFAULT CURRENT_TIMESTAMP NOT NULL
                      );";
         myAdoSqlCommand.CommandType = System.Data.CommandType.Text;
@@ -173,7 +175,6 @@ namespace Stan.Tools
               rc.path = (string)reader["path"];
               rc.name = (string)reader["name"];
               rc.date = (long)reader["date"];
-              // Reads a num_auto column that the CREATE TABLE in this class does not define.
               rc.num_auto = (long)reader["num_auto"];
 
               ret.Add(rc);
@@ -213,8 +214,8 @@ namespace Stan.Tools
         myAdoSqlCommand = new SQLiteCommand(connection);
         myAdoSqlCommand.CommandType = System.Data.CommandType.Text;
 
-        // There is no ORDER BY, so the num-th row follows SQLite's table order, which is by date
-        // because date is the primary key.
+        // There is no ORDER BY, so the num-th row follows SQLite's table order, which is by
+        // num_auto, the order of insertion.
         myAdoSqlCommand.CommandText = "SELECT * FROM '" + dbTable + "' Limit 1 OFFSET " + num.ToString();
 
         using (SQLiteDataReader reader = myAdoSqlCommand.ExecuteReader())

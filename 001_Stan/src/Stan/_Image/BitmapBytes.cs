@@ -139,12 +139,39 @@ namespace Stan._Image
     /// <summary>
     /// Получить цветное изображение
     /// </summary>
-    public static RGBPixel[] GetWordsColor(Bitmap input)
+    public static unsafe RGBPixel[] GetWordsColor(Bitmap input)
     {
+      int w = input.Width;
+      int h = input.Width * input.Height;
+      // Bytes per pixel: 24bpp and 32bpp ARGB are read; for any other format every value stays 0.
+      int step = input.PixelFormat == PixelFormat.Format24bppRgb ? 3 :
+                 input.PixelFormat == PixelFormat.Format32bppArgb ? 4 : 0;
 
+      BitmapData data1 = input.LockBits(
+              new Rectangle(0, 0, input.Width, input.Height),
+              ImageLockMode.ReadOnly, input.PixelFormat);
 
-      // Always returns null.
-      return null;
+      RGBPixel[] pixels = new RGBPixel[h];
+
+      if (step != 0)
+      {
+        int dims = data1.Stride - w * step;
+
+        byte* imgPtr = (byte*)(data1.Scan0.ToPointer());
+
+        for (int i = 0; i < h; i++)
+        {
+          // Blue is the first byte in memory, then green, then red.
+          pixels[i].blue = (ushort)(*imgPtr << 8);
+          pixels[i].green = (ushort)(*(imgPtr + 1) << 8);
+          pixels[i].red = (ushort)(*(imgPtr + 2) << 8);
+          imgPtr += step;
+          if ((i + 1) % w == 0) { imgPtr += dims; }
+        }
+      }
+      input.UnlockBits(data1);
+
+      return pixels;
     }
 
     /// <summary>

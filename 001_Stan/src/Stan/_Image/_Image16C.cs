@@ -26,8 +26,7 @@ namespace Stan._Image
         public _Image16C(int width, int height)
             : base(width, height)
         {
-            // Marks the image as colour; the constructors that take an RGBPixel array leave the
-            // flag to the base constructor.
+            // Marks the image as colour, as every constructor of this class does.
             isColor = true;
             // Created once per image so that timing on every timer tick does not allocate a new
             // Stopwatch.
@@ -72,7 +71,7 @@ namespace Stan._Image
         public _Image16C(RGBPixel[] arr, int width, int height, PixelFormat pixelFormat)
             : base(arr, width, height, pixelFormat)
         {
-            // This constructor does not set isColor here, unlike the others in this class.
+            isColor = true;
             stopWatch = new System.Diagnostics.Stopwatch();
         }
 
@@ -131,12 +130,12 @@ namespace Stan._Image
                     if ((y > 0) && (x == 0))
                         ptr += nOffset;
                     // cast нужен, чтобы от переполнения не было
-                    *ptr = (byte)(data[i].red >> 8);
+                    *ptr = (byte)(data[i].blue >> 8);
                     *(ptr + 1) = unchecked((byte)(data[i].green >> 8));
-                    *(ptr + 2) = unchecked((byte)(data[i].blue >> 8));
+                    *(ptr + 2) = unchecked((byte)(data[i].red >> 8));
                     // Each 24bpp pixel takes 3 bytes. Only the high byte of each 16-bit channel is
                     // written, so 0xABCD becomes 0xAB. Format24bppRgb keeps blue in the first
-                    // byte, so the red value lands in the blue slot here.
+                    // byte and red in the third.
                     ptr += 3;
                     ++i;
                 }
