@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Controls;
 using obdaTix.Model;
-using obdaTix.View.Dialogs;
 using System.Runtime.CompilerServices;
 using obdaTix.View;
 using Stan;

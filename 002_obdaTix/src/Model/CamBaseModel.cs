@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Diagnostics;
 
 
-using Stan._Fft;
 using Stan._Image;
 
 namespace obdaTix.Model
@@ -16,7 +15,11 @@ namespace obdaTix.Model
         enFl, // Fly - До 3.0  - не МАКИ>14 bit, внешний запуск
         enGV, // GigE - > 3.0  - МАКИ 14 bit или 16 bit, внешний (есть, запатентованная) и внутренний запуск (программа есть)
         enUSB, // USB - до 3.0, цветная или ЧБ. Внешний запуск
-        enDummy // создается другой программой и шлет кадры в главную
+        enDummy, // создается другой программой и шлет кадры в главную
+        enImage, // файл изображения
+        enHardware, // камера через библиотеку производителя
+        enHardwareColor, // цветная камера через библиотеку производителя
+        enColorDummy // эмулятор цветной камеры
     }
 
     /// <summary>
@@ -177,6 +180,11 @@ namespace obdaTix.Model
         {
             return CameraName;
         }
+
+        /// <summary>
+        /// Окно для камеры; нужно только камере производителя (CamModel), остальным - нет.
+        /// </summary>
+        public void SetUI(System.Windows.Controls.Control ui) { }
 
         public void GetFullFrameSize(out int w, out int h)
         {

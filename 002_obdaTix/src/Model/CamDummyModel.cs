@@ -12,6 +12,10 @@ namespace obdaTix.Model
 {
     internal class CamDummyModel : CamDummyBaseModel, ICamera 
     {
+        /// <summary>
+        /// Кадр, который отдаёт эмулятор: то же, что ai у остальных моделей.
+        /// </summary>
+        protected _Image16G _Image { get { return ai; } set { ai = value; } }
         protected _Image16G imageOrig;
         protected _Image16G imageBinning;
 

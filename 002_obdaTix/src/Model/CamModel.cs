@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.Collections.Generic;
 using VSCOMSVRLib;
 using Stan._Image;
-using Stan.DataProc;
 using obdaTix.ViewModel;
 using System.Windows.Controls;
 using System.Windows;
@@ -51,8 +50,64 @@ namespace obdaTix.Model
         public VsComSetting _exposSetting;
         public VsComSetting _widSetting;
         public VsComSetting _higSetting;
+        private VsComSetting _syncModeSetting;
         private string serNum;
+        private bool _nextEven;
         #endregion
+
+        public CamModel(VsComDevice device) : base(enCameraType.enHardware)
+        {
+            _deviceReg = device;
+            _frameBufferReg = device.FrameBuffer;
+            _firstRun = true;
+            _stopwatch = new Stopwatch();
+            eHandlerReg = new _IVsComFrameBufferEvents_NewFrameEventHandler(NewFrame);
+        }
+
+        /// <summary>
+        /// Takes the device's next frame; drops it when not inWork or when no pool buffer is free,
+        /// else copies its pixels into the buffer and queues it. Frames are odd, or alternate odd
+        /// and even in double-frame sync mode.
+        /// </summary>
+        private void NewFrame()
+        {
+            VsComFrame frame;
+            _frameBufferReg.GetNextFrame(out frame);
+            if (frame == null)
+                return;
+            try
+            {
+                if (!inWork)
+                    return;
+                _Image16G dataBuf = (_Image16G)_dataCollection.PopFreeBuf();
+                if (dataBuf == null)
+                {
+                    Debug.WriteLine("NewFrame : нет свободного буфера " + _dataCollection.FullFreeQueueCount);
+                    return;
+                }
+                dataBuf.stopWatch.Restart();
+                lock (lockObject)
+                {
+                    ushort[] pixels = frame.GetBuffer();
+                    // A frame of another size (the size is being changed) goes back unused.
+                    if (pixels.Length != dataBuf.Len)
+                    {
+                        _dataCollection.PushFreeBuf(dataBuf);
+                        return;
+                    }
+                    Array.Copy(pixels, dataBuf.data, dataBuf.Len);
+                    bool doubleFrame = _syncModeSetting != null &&
+                        _syncModeSetting.EnumObj.ValueID == (int)enIdentificator.LSID_SYNC_DOUBLE_FRAME;
+                    dataBuf.SetOddEven(doubleFrame && _nextEven ? 2 : 1);
+                    _nextEven = doubleFrame && !_nextEven;
+                    _dataCollection.PushDataBuf(dataBuf);
+                }
+            }
+            finally
+            {
+                frame.Free();
+            }
+        }
 
         /// <summary>
         /// Walks every device setting and caches the ones written directly later (mode, period,
@@ -86,6 +141,10 @@ namespace obdaTix.Model
                         // The original width is kept so binning always divides the full sensor
                         // width, not an already binned one.
                         _wid = _origWid = set.ScalarObj.Value;
+                        break;
+
+                    case (int)enIdentificator.SID_SYNC_MODE:
+                        _syncModeSetting = set;
                         break;
 
                     case 12314:

@@ -23,7 +23,8 @@ namespace obdaTix.Model
 
             cameras = _cameras;
 
-            DevManager = (VsComDeviceManager)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("ACDEBF4F-8A40-4348-BF77-B477DF0DD0BB")));
+            // With the vendor's interop assembly this activates the registered COM class.
+            DevManager = new VsComDeviceManager();
             DevManager.Initialize();
             VsComPairIterator vsPairDevIter = DevManager.DevicePrototypeList;
             vsPairDevIter.Reset();

@@ -13,7 +13,6 @@ using System.ComponentModel;
 
 using Stan;
 using Stan._Image;
-using Stan.Camera;
 
 using obdaTix.Model;
 using obdaTix.ViewModel;
@@ -230,7 +229,7 @@ namespace obdaTix.View
          }
       }
 
-      protected enOddEvenframe oddEven = enOddEvenframe.enNotSplit;
+      protected enOddEvenframe oddEven = enOddEvenframe.enSingleFrame;
       private double _mashtab = 1.4d;
       private enMashtabType mashtabType = enMashtabType.enAll;
       public double Mashtab
@@ -744,7 +743,7 @@ namespace obdaTix.View
                {
                   continue;
                }
-               if (im.oddEven == enOddEvenframe.enAre_Even)
+               if (im.oddEven == enOddEvenframe.enEven)
                   _evenImage = im;
                else
                   OddImage = im;
@@ -830,7 +829,7 @@ namespace obdaTix.View
                else
                {
                   System.Diagnostics.Debug.WriteLine(CamName + ":isOddFrame = " + oddEven);
-                  imToRender = (oddEven == enOddEvenframe.enAre_Odd) ? image : image1;
+                  imToRender = (oddEven == enOddEvenframe.enOdd) ? image : image1;
                }
 
                // The filters change the pooled frame in place, so they must run before
@@ -845,7 +844,7 @@ namespace obdaTix.View
                }
             }
 
-            if (imgData.oddEven != enOddEvenframe.enAre_Even)//For not calling histogram updating twice
+            if (imgData.oddEven != enOddEvenframe.enEven)//For not calling histogram updating twice
             {
                histogram.Update(imgData);
             }
@@ -883,7 +882,7 @@ namespace obdaTix.View
          var width = src.wid;
 
          // Odd and not-split frames go to wb, even frames to wb1.
-         if (!(src.oddEven == enOddEvenframe.enAre_Even))
+         if (!(src.oddEven == enOddEvenframe.enEven))
          {
                // The odd-frame bitmap is rebuilt when the frame size changes. Source is set only
                // when a bitmap is created, so later frames rewrite the same back buffer.
@@ -1080,7 +1079,7 @@ namespace obdaTix.View
             // The default name comes from Help.GetFName plus the configured extension. An even
             // frame gets " Second" before the extension.
             fname = Help.GetFName("Cam" + CamName)
-               + ((oddEven != enOddEvenframe.enAre_Even) ? "." + Singleton<GData>.Instance.settings.saveExtension : " Second." + Singleton<GData>.Instance.settings.saveExtension);
+               + ((oddEven != enOddEvenframe.enEven) ? "." + Singleton<GData>.Instance.settings.saveExtension : " Second." + Singleton<GData>.Instance.settings.saveExtension);
          }
          fileSaved = Help.SaveImage(_oddImage, fname, this);
 

@@ -7,7 +7,9 @@ using Stan;
 using Stan._Image;
 using obdaTix.ViewModel;
 using obdaTix.Model;
+using System.Windows.Media;
 using System.Windows.Media.Effects;
+using System.Windows.Media.Imaging;
 using System.Diagnostics;
 using System.Runtime.CompilerServices;
 using obdaTix.Properties;
@@ -72,7 +74,7 @@ namespace obdaTix.View
                         continue;
                     }
 
-                    if (thisImage.oddEven == enOddEvenframe.Even)
+                    if (thisImage.oddEven == enOddEvenframe.enEven)
                         _evenImage = thisImage;
                     else
                         OddImage = thisImage;
@@ -96,7 +98,7 @@ namespace obdaTix.View
                     }
                     // Drawing happens only when the camera is not in continuous mode or the view
                     // is running. WillBlock turns into a block after one more frame is drawn.
-                    if ((_camMode != enCamMode.Continuous) || _stopKadr == enStartSop.enRun)
+                    if ((_camMode != enCamMode.enInternal) || _stopKadr == enStartSop.enRun)
                     {
                         CallDispathImage(thisImage);
                         if (_extrnalBlockMode == enExternalBlockMode.WillBlock)
@@ -120,7 +122,7 @@ namespace obdaTix.View
             // " Second" before the extension.
             if (fileName == null)
                 fileName2 = (fileName ?? Help.GetFName("Cam" + CamName)) +
-                            (oddEven != enOddEvenframe.Even
+                            (oddEven != enOddEvenframe.enEven
                                  ? "." + Singleton<GData>.Instance.settings.saveExtension
                                  : " Second." + Singleton<GData>.Instance.settings.saveExtension);
             // The stored odd frame is always saved, never the im argument.
@@ -161,7 +163,7 @@ namespace obdaTix.View
             {
                 _sumDur4Adjust = 0;
                 System.Windows.Controls.Image pbImage;
-                if (_camInputMode == enCamInputMode.NormalFrame || _camInputMode == enCamInputMode.enMultiFrame ||
+                if (_camInputMode == enCamInputMode.enSingleFrame || _camInputMode == enCamInputMode.enMultiFrame ||
                     _vmodel.CamType == enCameraType.enColorDummy)
                 {
                     pbImage = image;
@@ -170,7 +172,7 @@ namespace obdaTix.View
                 {
                     //  если двойной кадр, то чередуем четный и нечетный кадры 
                     System.Diagnostics.Debug.WriteLine(CamName + ":isOddFrame = " + oddEven);
-                    if (oddEven == enOddEvenframe.Odd)
+                    if (oddEven == enOddEvenframe.enOdd)
                     {
                         pbImage = image;
                     }
@@ -187,7 +189,7 @@ namespace obdaTix.View
                 
             }
             // The histogram uses only odd frames, so one double-frame pair is counted once.
-            if (_image.oddEven != enOddEvenframe.Even)
+            if (_image.oddEven != enOddEvenframe.enEven)
             {
                 histogram.Update(_image);
             }
@@ -222,6 +224,42 @@ namespace obdaTix.View
             }
         }
        
+        /// <summary>
+        /// Отображение цветного кадра: нечётный и одиночный в wb, чётный в wb1 (Rgb48 - те же
+        /// три ushort красный, зелёный, синий, что у RGBPixel).
+        /// </summary>
+        protected WriteableBitmap _Image2Bitmap(_Image16C src, System.Windows.Controls.Image rec)
+        {
+            bool even = src.oddEven == enOddEvenframe.enEven;
+            WriteableBitmap wbr = even ? wb1 : wb;
+            if (wbr == null || wbr.PixelWidth != src.wid || wbr.PixelHeight != src.hig)
+            {
+                wbr = new WriteableBitmap(src.wid, src.hig, 72, 72, PixelFormats.Rgb48, null);
+                rec.Source = wbr;
+                if (even) wb1 = wbr; else wb = wbr;
+            }
+            CopyRgb48(src, wbr);
+            return wbr;
+        }
+
+        /// <summary>
+        /// Копирует цветной кадр в WriteableBitmap формата Rgb48 того же размера.
+        /// </summary>
+        internal static unsafe void CopyRgb48(_Image16C src, WriteableBitmap wbr)
+        {
+            wbr.Lock();
+            fixed (RGBPixel* first = src.data)
+                for (int y = 0; y < src.hig; y++)
+                {
+                    ushort* pD = (ushort*)((byte*)wbr.BackBuffer + y * wbr.BackBufferStride);
+                    ushort* pS = (ushort*)(first + y * src.wid);
+                    for (int i = 0; i < src.wid * 3; i++)
+                        pD[i] = pS[i];
+                }
+            wbr.AddDirtyRect(new Int32Rect(0, 0, src.wid, src.hig));
+            wbr.Unlock();
+        }
+
         protected override void CalculateViewsSize(IImage dummy = null)
         {
             base.CalculateViewsSize(_oddImage);

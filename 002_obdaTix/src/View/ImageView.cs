@@ -3,9 +3,7 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using obdaTix.ViewModel;
 using Stan._Image;
-using Stan.SyncTime;
 using Stan;
-using Stan._ImageProcessing;
 
 namespace obdaTix.View
 {

@@ -103,6 +103,21 @@ namespace obdaTix.View
             rec.InvalidateVisual();
         }
 
+        /// <summary>
+        /// Цветная миниатюра, как Image16G2Bmp делает серую.
+        /// </summary>
+        private void Image16C2Bmp(IImage iimage, Image rec)
+        {
+            _Image16C imgData = (_Image16C)iimage;
+            if (wb == null)
+            {
+                wb = new WriteableBitmap(imgData.wid, imgData.hig, 72, 72, PixelFormats.Rgb48, null);
+                rec.Source = wb;
+            }
+            ColorCamView.CopyRgb48(imgData, wb);
+            rec.InvalidateVisual();
+        }
+
         #endregion
 
         #region MouseUpEvent

@@ -11,7 +11,6 @@ using obdaTix.View;
 using obdaTix.Model;
 using System.Windows.Media;
 using System.Windows.Controls;
-using Stan._Fft;
 
 namespace obdaTix.ViewModel
 {
