@@ -395,26 +395,20 @@ namespace obdaTix.Model
                 {
                     _Image = imageBinning;
 
-                    if (_binningX.ScalarObj.Value > 1)
+                    int binX = _binningX.ScalarObj.Value, binY = _binningY.ScalarObj.Value;
+                    // Each output pixel is the sum of a binX x binY group, capped at 65535; every
+                    // group of the binned frame is written.
+                    for (int y = 0; y < imageBinning.hig; y++)
                     {
-                        int curBin2 = _binningX.ScalarObj.Value;
-                        for (int y = 0; y < _origHig; y++)
+                        for (int x = 0; x < imageBinning.wid; x++)
                         {
-                            // Each output pixel is the sum of curBin2 neighbours, capped at 65535.
-                            // The last group of a row is skipped by the strict less-than.
-                            for (int x = 0; x < _origWid - curBin2; x += curBin2)
-                            {
-                                uint sum = 0;
-                                for (int i = 0; i < curBin2; i++)
-                                    sum += imageOrig[x + i, y];
-                                if (sum > UInt16.MaxValue) sum = UInt16.MaxValue;
-                                imageBinning[x / curBin2, y] = (ushort) (sum);
-                            }
+                            uint sum = 0;
+                            for (int j = 0; j < binY; j++)
+                                for (int i = 0; i < binX; i++)
+                                    sum += imageOrig[x * binX + i, y * binY + j];
+                            if (sum > UInt16.MaxValue) sum = UInt16.MaxValue;
+                            imageBinning[x, y] = (ushort) (sum);
                         }
-                    }
-                    else
-                    {
-                        _Image = imageOrig;
                     }
                 }
             }

@@ -51,6 +51,7 @@ namespace obdaTix.Model
             // Settings are filled after the size is known, because the width and height entries
             // read _fullWid and _fullHig.
             FillSettings();
+            isInited = true;
 
             ai.SetOddEven(1);
             

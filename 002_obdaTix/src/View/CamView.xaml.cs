@@ -103,14 +103,27 @@ namespace obdaTix.View
          private set 
          { 
             _oddImage = value;
-            // While the view is hidden, each new odd or not-split frame goes to ImageUpdatedEvent.
-            // This runs on the update thread.
-            if (this.Visibility == Visibility.Hidden)
+            // While the view is not shown (hidden, or collapsed by the tab switch), each new odd or
+            // not-split frame goes to ImageUpdatedEvent. This runs on the update thread.
+            if (!_isShown)
                CallImageUpdatedEvent(_oddImage);
          }
       }
 
       private _Image16G _evenImage;
+
+      /// <summary>
+      /// Visibility == Visible, kept on the UI thread for the update thread, which may not read a
+      /// dependency property.
+      /// </summary>
+      protected volatile bool _isShown = true;
+
+      protected override void OnPropertyChanged(DependencyPropertyChangedEventArgs e)
+      {
+         base.OnPropertyChanged(e);
+         if (e.Property == VisibilityProperty)
+            _isShown = (Visibility)e.NewValue == Visibility.Visible;
+      }
 
       protected void CallImageUpdatedEvent(IImage im)
       {      
@@ -769,7 +782,7 @@ namespace obdaTix.View
 
                // Saving and the counters above still run when the view is hidden or minor outputs
                // are off; only drawing is skipped.
-               if (this.Visibility == Visibility.Hidden || !enableOutput)
+               if (!_isShown || !enableOutput)
                   continue;
 
                if (CamName == "Dummy1")

@@ -30,9 +30,9 @@ namespace obdaTix.View
             private set
             {
                 _oddImage = value;
-                // While the view is hidden nothing is drawn, so listeners get the new odd frame
+                // While the view is not shown nothing is drawn, so listeners get the new odd frame
                 // from here instead.
-                if (Visibility == System.Windows.Visibility.Hidden)
+                if (!_isShown)
                     CallImageUpdatedEvent(_oddImage);
             }
         }
@@ -92,7 +92,7 @@ namespace obdaTix.View
                     }
 
                     UpdateControls();
-                    if (Visibility == Visibility.Hidden)
+                    if (!_isShown)
                     {
                         continue;
                     }

@@ -598,6 +598,9 @@ namespace obdaTix.View
 		{
 			int width, height;
 
+			// Without a camera there is no thumbnail to size; the new size waits for the first one.
+			if (_camViews.Count == 0) return;
+
 			// Получаем размер изображения от камеры
 			_camViews[0].GetImageSize(out width, out height);
 			

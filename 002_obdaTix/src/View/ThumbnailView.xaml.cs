@@ -34,18 +34,16 @@ namespace obdaTix.View
         /// </summary>
         public void GetImage(IImage dat)
         {
-            // Frames for a hidden thumbnail are dropped.
-            if (this.Visibility == Visibility.Visible)
+            if (!image.CheckAccess())
             {
-                if (!image.CheckAccess())
-                {
-                    // Invoke is synchronous: the frame thread waits until the copy is done. The
-                    // re-entered call checks visibility again.
-                    if (image.IsInitialized) image.Dispatcher.Invoke( getImageDelegate , dat);
-                    
-                }
-                else ImgData2Bmp(dat);
+                // Invoke is synchronous: the frame thread waits until the copy is done. The
+                // re-entered call checks visibility, which only the UI thread may read.
+                if (image.IsInitialized) image.Dispatcher.Invoke( getImageDelegate , dat);
+                
             }
+            // Frames for a hidden thumbnail are dropped.
+            else if (this.Visibility == Visibility.Visible)
+                ImgData2Bmp(dat);
         }
         #endregion
 
