@@ -107,7 +107,7 @@ namespace obdaTix.View
         private void Image16C2Bmp(IImage iimage, Image rec)
         {
             _Image16C imgData = (_Image16C)iimage;
-            if (wb == null)
+            if (wb == null || wb.PixelWidth != imgData.wid || wb.PixelHeight != imgData.hig)
             {
                 wb = new WriteableBitmap(imgData.wid, imgData.hig, 72, 72, PixelFormats.Rgb48, null);
                 rec.Source = wb;
