@@ -933,7 +933,7 @@ namespace obdaTix.View
          
                         // After each full source row the destination pointer jumps by stride minus
                         // width. When the stride equals the width the jump is zero.
-                        if (pix % width == 0 && pix > 0)
+                        if ((pix + 1) % width == 0)
                            pD += backBufferStride - width;
                      }
                   }
