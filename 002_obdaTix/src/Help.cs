@@ -49,7 +49,7 @@ namespace obdaTix
         public static bool SaveImage(IImage image, string path, object view = null)
         {
             string ext = Path.GetExtension(path).ToLowerInvariant();
-            ImageFormat format = ext == ".tiff" || ext == ".tif" ? ImageFormat.Tiff : ext == ".bmp" ? ImageFormat.Bmp : null;
+            ImageFormat format = ext == ".tiff" ? ImageFormat.Tiff : ext == ".bmp" ? ImageFormat.Bmp : null;
             if (image == null || format == null)
                 return false;
             try

@@ -63,7 +63,7 @@ namespace VSCOMSVRLib
 
     public class VsComDevice
     {
-        public const int SensorWidth = 1280, SensorHeight = 1024, BinMax = 4;
+        private const int SensorWidth = 1280, SensorHeight = 1024, BinMax = 4;
         internal const int Idle = 20494, Capture = 20495, UnitPix = 16385, UnitUs = 16386, UnitMs = 16387;
         internal const int Internal = 20481, Soft = 20482, External = 20483;
 

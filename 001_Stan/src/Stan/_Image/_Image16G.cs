@@ -73,7 +73,7 @@ namespace Stan._Image
 
         public override Bitmap ToBmp()
         {
-            Bitmap b = new Bitmap(wid, hig, PixelFormat.Format24bppRgb);
+            Bitmap b = null;
             CopyAray2Bitmap(ref b);
             return b;
         }
@@ -85,19 +85,12 @@ namespace Stan._Image
         }
 
         /// <summary>
-        /// Записывает изображение в Bitmap 24bpp оттенками серого (старший байт значений).
+        /// Записывает изображение в Bitmap 24bpp оттенками серого (старший байт значений), как
+        /// _ImageData16 над теми же данными.
         /// </summary>
-        public override unsafe void CopyAray2Bitmap(ref Bitmap bmp)
+        public override void CopyAray2Bitmap(ref Bitmap bmp)
         {
-            if (bmp == null) bmp = new Bitmap(wid, hig, PixelFormat.Format24bppRgb);
-            BitmapData bmd = bmp.LockBits(new Rectangle(0, 0, wid, hig), ImageLockMode.WriteOnly, PixelFormat.Format24bppRgb);
-            for (int y = 0; y < hig; ++y)
-            {
-                byte* ptr = (byte*)bmd.Scan0.ToPointer() + y * bmd.Stride;
-                for (int x = 0; x < wid; ++x, ptr += 3)
-                    *ptr = *(ptr + 1) = *(ptr + 2) = (byte)(data[y * wid + x] >> 8);
-            }
-            bmp.UnlockBits(bmd);
+            new _ImageData16(data, wid, hig, pixelFormat).CopyAray2Bitmap(ref bmp);
         }
     }
 }
