@@ -26,10 +26,12 @@ namespace Tests.Stan
             var d16 = new _ImageData16(bmp);
             var d32 = new _ImageData32(bmp);
             var di32 = new _ImageDataI32(bmp);
+            var dg = new _ImageData<int>(bmp);
             // Blue, the first byte of each pixel, lands in bits 8..15.
             Assert.Equal((ushort)(31 << 8), d16[1, 1]);
             Assert.Equal((uint)(31 << 8), d32[2, 1]);
             Assert.Equal(30 << 8, di32[0, 0]);
+            Assert.Equal(31 << 8, dg[1, 1]);
 
             Bitmap back = null;
             d16.CopyAray2Bitmap(ref back);
@@ -38,6 +40,8 @@ namespace Tests.Stan
             Assert.Equal(Color.FromArgb(30, 30, 30).ToArgb(), back.GetPixel(2, 0).ToArgb());
             di32.CopyAray2Bitmap(ref back);
             Assert.Equal(Color.FromArgb(31, 31, 31).ToArgb(), back.GetPixel(0, 1).ToArgb());
+            dg.CopyAray2Bitmap(ref back);
+            Assert.Equal(Color.FromArgb(30, 30, 30).ToArgb(), back.GetPixel(1, 0).ToArgb());
 
             var xy = new _ImageDataXY16(d16.data, 3, 2, PixelFormat.Format16bppGrayScale);
             Assert.Equal(Color.FromArgb(31, 31, 31).ToArgb(), xy.ToBmp().GetPixel(1, 1).ToArgb());

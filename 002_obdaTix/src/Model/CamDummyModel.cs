@@ -260,13 +260,16 @@ namespace obdaTix.Model
                 case enIdentificator.SID_BIN_Y:
                     if (setting.Value <= 4)
                     {
-                        _binningY.ScalarObj.Value = setting.Value ;
-                        _hig = _origHig / setting.Value;
-                        _higSetting.ScalarObj.Value = _hig;
-                        imageBinning = new _Image16G(_wid, _hig);
-                        if (null != _dataCollection)
+                        lock (lockObject)
                         {
-                            _dataCollection.ReAllocBuffers(_wid, _hig);
+                            _binningY.ScalarObj.Value = setting.Value ;
+                            _hig = _origHig / setting.Value;
+                            _higSetting.ScalarObj.Value = _hig;
+                            imageBinning = new _Image16G(_wid, _hig);
+                            if (null != _dataCollection)
+                            {
+                                _dataCollection.ReAllocBuffers(_wid, _hig);
+                            }
                         }
                     }
                     break;

@@ -7,6 +7,8 @@ namespace obdaTix.Model
     /// </summary>
     public enum enIdentificator
     {
+        NONE = 0,
+
         STID_SCALAR = 0x1001,
         STID_ENUM = 0x1002,
         STID_STRING = 0x1003,
@@ -25,6 +27,7 @@ namespace obdaTix.Model
         SID_BIN_Y = 0x301C,
         SID_SYNC_BSOURCE = 0x3021,
         SID_SYNC_MODE = 0x3022,
+        SID_MODE = 0x3031,
         SID_INFO_CAMERA_NAME = 0x3101,
         SID_INFO_CAMERA_SERNUM = 0x3104,
         SID_INFO_CAMERA_TEMP = 0x3105,

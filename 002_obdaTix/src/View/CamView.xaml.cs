@@ -331,7 +331,7 @@ namespace obdaTix.View
       string n = GData.GetProgName();
       PerformanceCounter process_cpu =
                        new PerformanceCounter
-                       ("Процесс", "% загруженности процессора",
+                       ("Process", "% Processor Time",
                          "BelviTia.vshost");
       private bool enableOutput = true;
       private bool saveSeries = true;

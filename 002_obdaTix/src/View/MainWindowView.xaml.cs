@@ -181,11 +181,15 @@ namespace obdaTix.View
 
 			Title = "DorlaDor v." + Assembly.GetExecutingAssembly().GetName().Version;
 
+			// Восстанавливаем сохранённые настройки программы: до MainViewModel, которая создаёт
+			// камеры и читает saveSetting
+			LoadProgSettings();
+
 			_camViews = new List<CamView>(1);
 			_thumbViews = new List<ThumbnailView>(1);
 
             total_cpu = new PerformanceCounter("Process", "% Processor Time", "_Total");
-            process_cpu = new PerformanceCounter("Процесс", "% загруженности процессора", "BelviTia");
+            process_cpu = new PerformanceCounter("Process", "% Processor Time", "BelviTia");
 
             try
             {
@@ -196,7 +200,7 @@ namespace obdaTix.View
             catch (InvalidOperationException ex)
             {
                 // Fallback instance name, used when the first one cannot be read.
-                process_cpu = new PerformanceCounter("Процесс", "% загруженности процессора", "BelviTia.vshost");
+                process_cpu = new PerformanceCounter("Process", "% Processor Time", "BelviTia.vshost");
             }
 			
 			// DispatcherTimer ticks run on the UI thread, so timerTick can set labCPU and call the
@@ -316,8 +320,8 @@ namespace obdaTix.View
             // куда сохраняем кадры
             try
             {
-                // CreateDirectory does nothing if the folder exists. This runs before
-                // LoadProgSettings, so it uses the savePath GData holds at startup. On failure the
+                // CreateDirectory does nothing if the folder exists. The program settings are
+                // already loaded, so it uses the savePath from the settings file. On failure the
                 // settings dialog opens so another path can be chosen.
                 directory = Directory.CreateDirectory(GData.Instance.settings.savePath);
             }
@@ -333,9 +337,6 @@ namespace obdaTix.View
 			// Устанавливаем соответствие интерфейса и CamModel
 			foreach (var cm in mvm.camerasModels)
 				cm.SetUI(this);
-
-			// Восстанавливаем сохранённые настройки программы
-			LoadProgSettings();
 
 			// Подписка на события
 			mvm.InWorkCameraList.CollectionChanged += CamCollectionChanged;
@@ -436,8 +437,7 @@ namespace obdaTix.View
         /// <param name="e"></param>
         private void LoadCamerasSettings(object sender, RoutedEventArgs e)
         {
-            // The menu item loads nothing while the saveSetting option is off.
-            if (GData.Instance.settings.saveSetting) LoadCamerasSettings();
+            LoadCamerasSettings();
         }
         
         /// <summary>

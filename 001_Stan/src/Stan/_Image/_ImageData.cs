@@ -59,8 +59,9 @@ namespace Stan._Image
         /// <summary>
         /// Конструктор по Bitmap.
         /// </summary>
-        /// <param name="bmp">Bitmap из которого будут получены данные.</param>
+        /// <param name="bmp">Bitmap из которого будут получены данные (как у _ImageDataI32, T должен быть int).</param>
         public _ImageData(System.Drawing.Bitmap bmp)
+            : this((T[])(object)BitmapBytes.GetWordsI32(bmp), bmp.Width, bmp.Height, bmp.PixelFormat)
         {
         }
 
