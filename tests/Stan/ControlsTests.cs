@@ -31,7 +31,7 @@ namespace Tests.Stan
             box.Show();
             Assert.Equal(box.Height * 2 + 100, box.Top);
             box.SetLocation(0);
-            Assert.Equal(new Point((800 + 100 - box.Width) / 2, 100), box.Location);
+            Assert.Equal(new Point(100 + (800 - box.Width) / 2, 100), box.Location);
             box.Close();
         }
     }

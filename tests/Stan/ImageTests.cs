@@ -72,6 +72,8 @@ namespace Tests.Stan
             d32.Zero();
             Assert.Equal((uint)(31 << 8), copy32[1, 1]);
             Assert.Equal((uint)(30 << 8), c32[2, 0]);
+            Assert.Throws<ArgumentException>(() => c32.Copy(new _ImageData32(2, 2)));
+            Assert.Throws<ArgumentException>(() => new _ImageData<int>(MakeBitmap()).Copy(new _ImageData<int>(2, 2)));
         }
 
         [Fact]

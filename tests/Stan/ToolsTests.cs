@@ -17,6 +17,8 @@ namespace Tests.Stan
             for (int i = 1; i <= 6; i++)
                 Assert.True(index.Insert(new shDBRecord { path = "p" + i, name = "n" + i, date = 1000 + i }));
 
+            // A refused insert (a date already there) keeps the oldest row it would have pushed out.
+            Assert.ThrowsAny<Exception>(() => index.Insert(new shDBRecord { path = "p7", name = "n7", date = 1006 }));
             // Past the cap the oldest row goes at each insert, so 4 rows stay: dates 1003..1006.
             Assert.Equal(4, index.GetAmRecords());
             var page = index.GetRecords(1, 3);

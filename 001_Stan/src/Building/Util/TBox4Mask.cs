@@ -29,8 +29,8 @@ namespace Building.Util
         protected override void OnTextChanged(EventArgs e)
         {
             base.OnTextChanged(e);
-            // This records every change, including the one that is then rejected. So SetOldText
-            // only undoes anything if the caller captured the text before the change.
+            // TextChanged is raised before the text is recorded, so a handler that rejects the
+            // change and calls SetOldText still finds the previous text here.
             _oldText = this.Text;
         }
 

@@ -37,8 +37,6 @@ namespace Stan.Controls
             // Together with ShowActivated = false below, the window does not take focus from the
             // parent.
             Focusable = false;
-            // Центруем на родительской форме
-            SetLocation(num);
 
             AddText(mess);
             // Убираем рамку
@@ -62,10 +60,14 @@ namespace Stan.Controls
             lab.Enabled = true;
             lab.Visible = true;
             lab.Show();
-            // Width and Height are set from the label's measured size. SetLocation ran earlier,
-            // while Height was still unset, so its Top offset did not use this height.
+            // Width and Height are set from the label's measured size; the label and its font are
+            // then released.
             Width = lab.Width;
             Height = lab.Height * 3;            
+            lab.Font.Dispose();
+            lab.Dispose();
+            // Центруем на родительской форме
+            SetLocation(num);
         }
 
         /// <summary>
@@ -89,10 +91,13 @@ namespace Stan.Controls
             if (num != -1)
                 this.Top = (double)(this.Height * num) + 100;
 
-            // Left is half of the parent's right edge minus this width; with a parent at X 100 and
-            // width 800, and a box 200 wide, Left is 350.
-            Left = (parent.Size.Width + parent.Location.X - this.Width)/2;
-            IntPtr handle = Process.GetCurrentProcess().MainWindowHandle;
+            // Left centres the box on the parent; with a parent at X 100 and width 800, and a box
+            // 200 wide, Left is 400.
+            Left = parent.Location.X + (parent.Size.Width - this.Width)/2;
+            using (Process process = Process.GetCurrentProcess())
+            {
+                IntPtr handle = process.MainWindowHandle;
+            }
         }
     }
 }

@@ -143,7 +143,7 @@ namespace Stan.Controls
             {
                 // A form placed by Windows ignores Location; Manual keeps the slot's place.
                 StartPosition = FormStartPosition.Manual;
-                Location = new System.Drawing.Point((parent.Size.Width + parent.Location.X - this.Size.Width)/2, (this.Height * num) + 100);
+                Location = new System.Drawing.Point(parent.Location.X + (parent.Size.Width - this.Size.Width)/2, (this.Height * num) + 100);
             }
         }
     }

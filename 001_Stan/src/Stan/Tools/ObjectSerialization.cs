@@ -29,12 +29,17 @@ namespace Stan.Tools
         /// <param name="data">Объект для сериализации</param>
         public void Serialize(T data)
         {
-            // Close is not reached if WriteObject throws, so the file stays open until the stream
-            // is collected.
+            // The stream is closed even if WriteObject throws.
             FS = new FileStream(CurrentFile, FileMode.Create, FileAccess.Write, FileShare.ReadWrite);//создаю поток
-            DataContractSerializer serializer = new DataContractSerializer(typeof(T));   //создаю сериализатор
-            serializer.WriteObject(FS, data);                       //серилизую 
-            FS.Close();                                    //закрываю поток
+            try
+            {
+                DataContractSerializer serializer = new DataContractSerializer(typeof(T));   //создаю сериализатор
+                serializer.WriteObject(FS, data);                       //серилизую 
+            }
+            finally
+            {
+                FS.Close();                                    //закрываю поток
+            }
         }
         /// <summary>
         /// Дисериализация
@@ -46,9 +51,15 @@ namespace Stan.Tools
             // cast it to T.
             FS = new FileStream(CurrentFile, FileMode.Open, FileAccess.Read, FileShare.Read);//создаю поток
             object LData;                                               //промежуточная объект
-            DataContractSerializer serializer = new DataContractSerializer(typeof(T));  //создаю сериализатор
-            LData = serializer.ReadObject(FS);     //Дессиарилизую
-            FS.Close();//закрываю поток
+            try
+            {
+                DataContractSerializer serializer = new DataContractSerializer(typeof(T));  //создаю сериализатор
+                LData = serializer.ReadObject(FS);     //Дессиарилизую
+            }
+            finally
+            {
+                FS.Close();//закрываю поток
+            }
             return LData;                                      //возвращаю результат
         }
         /// <summary>

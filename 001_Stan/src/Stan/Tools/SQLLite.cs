@@ -123,12 +123,16 @@ namespace Stan.Tools
       }
       catch (Exception ex)
       {
+        // A failed insert rolls back the delete too, so no record is lost; COMMIT is then skipped.
+        if (beginTransaction)
+        {
+          RollbackTransaction();
+          beginTransaction = false;
+        }
         throw ex;
       }
       finally
       {
-        // COMMIT runs even after an exception, so any part already done is kept rather than rolled
-        // back.
         if (beginTransaction)
         {
           EndTransaction();
@@ -255,13 +259,13 @@ namespace Stan.Tools
     {
       if (connection.State == System.Data.ConnectionState.Closed) { connection.Open(); }
 
-      // This command is not disposed.
-      SQLiteCommand myAdoSqlCommand = new SQLiteCommand(connection);
+      using (SQLiteCommand myAdoSqlCommand = new SQLiteCommand(connection))
+      {
+        myAdoSqlCommand.CommandText = "SELECT COUNT(*) FROM " + dbTable;
+        myAdoSqlCommand.CommandType = System.Data.CommandType.Text;
 
-      myAdoSqlCommand.CommandText = "SELECT COUNT(*) FROM " + dbTable;
-      myAdoSqlCommand.CommandType = System.Data.CommandType.Text;
-
-      return Convert.ToInt32(myAdoSqlCommand.ExecuteScalar());
+        return Convert.ToInt32(myAdoSqlCommand.ExecuteScalar());
+      }
     }
 
     public void Close()
@@ -288,6 +292,15 @@ namespace Stan.Tools
         sqlCommand.CommandType = System.Data.CommandType.Text;
         sqlCommand.ExecuteNonQuery();
         sqlCommand.Dispose();
+      }
+    }
+
+    public void RollbackTransaction()
+    {
+      using (SQLiteCommand sqlCommand = new SQLiteCommand("ROLLBACK;", connection))
+      {
+        sqlCommand.CommandType = System.Data.CommandType.Text;
+        sqlCommand.ExecuteNonQuery();
       }
     }
   }

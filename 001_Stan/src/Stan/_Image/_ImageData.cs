@@ -171,12 +171,11 @@ namespace Stan._Image
         /// <param name="im">Объект, в который копируется данный объект.</param>
         public void Copy(_ImageData<T> im)
         {
-            // The size is copied to im before the check, so the check below always passes. im.data
-            // must hold at least len elements, or the loop throws IndexOutOfRangeException.
+            // The size is checked before it is copied to im, so a target of another length throws.
+            if (im.len != len) throw new System.ArgumentException("_ImageData32.Copy: изображения разного размера");
             im.len = this.len;
             im.wid = this.wid;
             im.hig = this.hig;
-            if (im.len != len) throw new System.ArgumentException("_ImageData32.Copy: изображения разного размера");
             {
                 int lenlokal = len;
                 for (int i = 0; i < lenlokal; ++i) im.data[i] = this.data[i];

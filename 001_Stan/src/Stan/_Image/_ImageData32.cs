@@ -139,13 +139,12 @@ namespace Stan._Image
     }
     public void Copy(_ImageData32 im)
     {
-      // The size fields are overwritten before the comparison, so this check never fires; im.data
-      // must hold at least len elements.
+      // The size is compared before im takes this image's size fields.
+      if (im.len != len)
+      { throw new ArgumentException("_ImageData32.Copy: изображения разного размера"); }
       im.len = len;
       im.wid = wid;
       im.hig = hig;
-      if (im.len != len)
-      { throw new ArgumentException("_ImageData32.Copy: изображения разного размера"); }
       for (int i = 0; i < len; i++)
       { im.data[i] = this.data[i]; }
     }
