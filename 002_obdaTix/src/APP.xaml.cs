@@ -25,7 +25,10 @@ namespace obdaTix
             p.PriorityClass = ProcessPriorityClass.AboveNormal;
 
             if (RunOnlyOne.ChekRunProgramm("@Stan!"))
+            {
                 Application.Current.Shutdown(0);
+                return;
+            }
 
 
             MainWindowView view = new MainWindowView { DataContext = new MainViewModel() };

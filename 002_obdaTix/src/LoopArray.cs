@@ -20,7 +20,11 @@ namespace obdaTix
             for (int cyc = 0; cyc < elems.Length; cyc++)
             {
                 _items[cyc] = new LoopArrayItem(elems[cyc]);
+                elems[cyc].tag = _items[cyc];
             }
+            // Every slot is free at the start; as _begin == _end means none is, Length - 1 can be
+            // taken before the first Push.
+            _end = elems.Length - 1;
         }
 
         public _Image16G Pop()

@@ -42,6 +42,17 @@ namespace Tests.obdaTix
         }
 
         [Fact]
+        public void FrameRingHandsOutFreeImagesAndTakesThemBack()
+        {
+            var ring = new LoopArray(new[] { new _Image16G(2, 2), new _Image16G(2, 2), new _Image16G(2, 2) });
+            _Image16G a = ring.Pop(), b = ring.Pop();
+            Assert.NotSame(a, b);
+            Assert.Throws<DorlaDorException>(() => ring.Pop());
+            ring.Push(a);
+            Assert.NotNull(ring.Pop());
+        }
+
+        [Fact]
         public void SavedFramesReadBackWithTheirHighBytes()
         {
             string dir = Path.Combine(Path.GetTempPath(), "obdaTix-" + Guid.NewGuid());

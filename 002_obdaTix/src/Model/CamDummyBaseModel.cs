@@ -129,7 +129,11 @@ namespace obdaTix.Model
         /// </summary>
         public void Start()
         {
-            // Each call starts a new background thread, so the process can exit without Close.
+            // Start after Stop resumes the frames; while the thread runs, no second one is started.
+            stopUpdate = false;
+            if (thUpdate != null && thUpdate.IsAlive)
+                return;
+            // The thread is a background one, so the process can exit without Close.
             thUpdate = new Thread(UpdateImageThread);
             thUpdate.Name = CameraName + "Update";
             thUpdate.IsBackground = true;

@@ -401,7 +401,8 @@ namespace obdaTix.View
 
           _vm.Setings4Model(image, dataCollection);
 
-         _thUpdate = new Thread(UpdateImage);
+         // Close interrupts the thread wherever it waits; that ends the loop.
+         _thUpdate = new Thread(() => { try { UpdateImage(); } catch (ThreadInterruptedException) { } });
          _thUpdate.IsBackground = true;
          _thUpdate.Name = "UpdateImage_" + VModel.Num;
          _thUpdate.Priority = ThreadPriority.AboveNormal;
@@ -666,8 +667,8 @@ namespace obdaTix.View
             if (_mashtab == 1.0)
             {
                Point ps = e.GetPosition(image);
-               // Positions past the last column or row are ignored so the indexer stays in range.
-               if (ps.Y > _oddImage.hig - 1 || ps.X > _oddImage.wid - 1)
+               // Before the first frame, and past the last column or row, nothing is read.
+               if (_oddImage == null || ps.Y > _oddImage.hig - 1 || ps.X > _oddImage.wid - 1)
                   return;
                // The value shown is the raw sample shifted right by 4, i.e. divided by 16: 4080
                // shows as 255.
@@ -756,10 +757,12 @@ namespace obdaTix.View
                {
                   continue;
                }
+               // The stored frames are copies: the pooled buffer is filtered in place below and
+               // then refilled by the camera.
                if (im.oddEven == enOddEvenframe.enEven)
-                  _evenImage = im;
+                  _evenImage = im.Clone();
                else
-                  OddImage = im;
+                  OddImage = im.Clone();
 
                int amFrames;
                if (_camInputMode != enCamInputMode.enDoubleframe)
@@ -897,7 +900,7 @@ namespace obdaTix.View
          // Odd and not-split frames go to wb, even frames to wb1.
          if (!(src.oddEven == enOddEvenframe.enEven))
          {
-               // The odd-frame bitmap is rebuilt when the frame size changes. Source is set only
+               // Each bitmap is rebuilt when the frame size changes. Source is set only
                // when a bitmap is created, so later frames rewrite the same back buffer.
                if ((wb == null) || (wb.PixelWidth != width || wb.PixelHeight != src.hig))
                {
@@ -908,7 +911,7 @@ namespace obdaTix.View
          }
                else
                {
-                  if (wb1 == null)
+                  if ((wb1 == null) || (wb1.PixelWidth != width || wb1.PixelHeight != src.hig))
                   {
                      wb1 = new WriteableBitmap(width, src.hig, 72, 72, PixelFormats.Gray16, null);
                      rec.Source = wb1;
@@ -1087,18 +1090,21 @@ namespace obdaTix.View
       {
          bool fileSaved = false;
          string fname = fileName;
+         // The frame passed in is saved; without one, the stored odd frame.
+         _Image16G frame = im != null ? (_Image16G)im : _oddImage;
          if (fileName == null)
          {
             // The default name comes from Help.GetFName plus the configured extension. An even
             // frame gets " Second" before the extension.
             fname = Help.GetFName("Cam" + CamName)
-               + ((oddEven != enOddEvenframe.enEven) ? "." + Singleton<GData>.Instance.settings.saveExtension : " Second." + Singleton<GData>.Instance.settings.saveExtension);
+               + ((frame.oddEven != enOddEvenframe.enEven) ? "." + Singleton<GData>.Instance.settings.saveExtension : " Second." + Singleton<GData>.Instance.settings.saveExtension);
          }
-         fileSaved = Help.SaveImage(_oddImage, fname, this);
+         fileSaved = Help.SaveImage(frame, fname, this);
 
-         // In double-frame mode the even frame is written next to the odd one: "X.tiff" also
-         // writes "X Second.tiff". The result is true if either write succeeded.
-         if (_camInputMode == enCamInputMode.enDoubleframe)
+         // In double-frame mode a save under a chosen name also writes the even frame next to the
+         // odd one: "X.tiff" also writes "X Second.tiff". A series saves each frame by itself.
+         // The result is true if either write succeeded.
+         if (_camInputMode == enCamInputMode.enDoubleframe && fileName != null)
          {
             int ind = fname.LastIndexOf('.');
             fname = fname.Substring(0, ind) + " Second." + Singleton<GData>.Instance.settings.saveExtension;

@@ -74,10 +74,12 @@ namespace obdaTix.View
                         continue;
                     }
 
+                    // The stored frames are copies: the pooled buffer is filtered in place when
+                    // drawn and then refilled by the camera.
                     if (thisImage.oddEven == enOddEvenframe.enEven)
-                        _evenImage = thisImage;
+                        _evenImage = thisImage.Clone();
                     else
-                        OddImage = thisImage;
+                        OddImage = thisImage.Clone();
 
                     int fr;
                     // In double-frame mode each shot has two frames, so twice amFrames must be
@@ -118,16 +120,19 @@ namespace obdaTix.View
         {
             bool success;
             string fileName2 = fileName;
+            // The frame passed in is saved; without one, the stored odd frame.
+            _Image16C frame = im != null ? (_Image16C)im : _oddImage;
             // With no file name given, the name comes from the camera name, and an even frame gets
             // " Second" before the extension.
             if (fileName == null)
                 fileName2 = (fileName ?? Help.GetFName("Cam" + CamName)) +
-                            (oddEven != enOddEvenframe.enEven
+                            (frame.oddEven != enOddEvenframe.enEven
                                  ? "." + Singleton<GData>.Instance.settings.saveExtension
                                  : " Second." + Singleton<GData>.Instance.settings.saveExtension);
-            // The stored odd frame is always saved, never the im argument.
-            success = Help.SaveImage(_oddImage, fileName2);
-            if (_camInputMode == enCamInputMode.enDoubleframe)
+            success = Help.SaveImage(frame, fileName2);
+            // A save under a chosen name also writes the even frame; a series saves each frame by
+            // itself.
+            if (_camInputMode == enCamInputMode.enDoubleframe && fileName != null)
             {
                 int lastIndexOf = fileName2.LastIndexOf( '.');
                 // The second file name drops the extension and adds " Second". For example,
@@ -271,8 +276,8 @@ namespace obdaTix.View
                 {
                     Point point = e.GetPosition(image);
                     // The cursor position is read at scale 1.0, where view points match pixels;
-                    // points past the frame edge are ignored.
-                    if(point.Y >(_oddImage.hig-1) || point.X >(_oddImage.wid-1))
+                    // before the first frame, and past the frame edge, nothing is read.
+                    if(_oddImage == null || point.Y >(_oddImage.hig-1) || point.X >(_oddImage.wid-1))
                         return;
                     RGBPixel pix = _oddImage[(int)point.X, (int)point.Y];      
                     // Luma weights 0.299, 0.587 and 0.114 add up to 1, so white 65535 stays at

@@ -779,12 +779,13 @@ namespace obdaTix.View
         /// </summary>
         private bool SaveProgSettings()
         {
-            // FileMode.Create truncates an existing file. A false return drives the retry loop in
-            // ClosingEvent.
-            Stream writeStream = new FileStream(GData.Instance.settings.ProgSettingFileName, FileMode.Create, FileAccess.Write);
+            // FileMode.Create truncates an existing file. A false return, also when the file cannot
+            // be opened, drives the retry loop in ClosingEvent.
+            Stream writeStream = null;
 
             try
             {
+                writeStream = new FileStream(GData.Instance.settings.ProgSettingFileName, FileMode.Create, FileAccess.Write);
                 XmlSerializer xmlS = new XmlSerializer(typeof(shSetSettings));
                 xmlS.Serialize(writeStream, GData.Instance.settings);
             }
@@ -798,7 +799,7 @@ namespace obdaTix.View
             }
             finally
             {
-                writeStream.Close();
+                if (writeStream != null) writeStream.Close();
             }
 
             return true;

@@ -63,9 +63,8 @@ namespace obdaTix.View
 
 
             int width = imgData.wid;
-            // The bitmap is created once from the first frame's size and reused, so later frames
-            // must have the same size.
-            if (wb == null)
+            // The bitmap is made from the frame's size and reused until the size changes.
+            if (wb == null || wb.PixelWidth != width || wb.PixelHeight != imgData.hig)
             {
                 wb = new WriteableBitmap(width, imgData.hig, 72, 72,
                                             PixelFormats.Gray16, null);

@@ -560,6 +560,9 @@ namespace obdaTix.ViewModel
         /// </summary>
         private void RunUpdateTemp()
         {
+            // A setting of a camera emulator has no camera to read and keeps the value it has.
+            if (comSetting == null)
+                return;
             ValueStr = comSetting.StringObj.Value;
 
             System.Windows.Threading.DispatcherTimer dispatcherTimer = new System.Windows.Threading.DispatcherTimer();
