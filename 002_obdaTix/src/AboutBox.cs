@@ -124,7 +124,7 @@ namespace obdaTix
         private void MailEvent(object sender, RoutedEventArgs e)
         {
             // Opened by the default mail program through the shell.
-            Process.Start("mailto://info@camvendor.example");
+            Process.Start("mailto:info@camvendor.example");
         } // MailEvent
 
         #endregion

@@ -366,7 +366,7 @@ namespace obdaTix.Model
             }
             // Scales x+y+cnt into the 12-bit range 0 to 4095. It is then shifted left by 4 to fill
             // the top of a 16-bit word, so 4095 becomes 65520.
-            double nextVal = 4095.0 / (_wid + _hig + maxAdd);
+            double nextVal = 4095.0 / (_origWid + _origHig + maxAdd);
             ushort lowCounter = 0;
             for (int y = 0; y < _origHig; y++)
             {

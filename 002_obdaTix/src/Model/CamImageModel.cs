@@ -28,9 +28,9 @@ namespace obdaTix.Model
             fileName = imageName;
             camSettings = new List<SettingCam>(4);
 
-            string ext = Path.GetExtension(fileName);
-            // The extension match is exact and case-sensitive, so ".tif" or ".TIFF" fall through
-            // to the ArgumentException.
+            string ext = Path.GetExtension(fileName).ToLowerInvariant();
+            // The extension is matched in any case, so ".TIFF" is read; ".tif" falls through to
+            // the ArgumentException.
             if (ext == ".tiff")
             {
                 IImage im = Help.LoadTIFF(fileName, out mData);

@@ -1162,12 +1162,12 @@ namespace obdaTix.View
                // px divider, h1 = 721.
                int h1 = (int)(this.ActualHeight - gridTop.RowDefinitions[0].ActualHeight - VideoPanelDivider.ActualHeight - 15);
                double hmashtab;
-               // In double-frame mode two images are stacked, so a frame at least half as tall as
-               // the space gets half the height.
+               // In double-frame mode two images are stacked, so each frame gets half the height,
+               // short or tall.
                if (this.CamInputMode == enCamInputMode.enDoubleframe)
                {
                   if (h < h1 / 2)
-                     hmashtab = (double)h1 / h;
+                     hmashtab = (double)h1 / 2 / h;
                   else
                      hmashtab = (double)h1 / 2 / h;
                }

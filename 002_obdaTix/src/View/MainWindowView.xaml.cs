@@ -700,11 +700,16 @@ namespace obdaTix.View
 			{
 				Thread.Sleep(500);	// Ждём 0.5 секунд
 				
+				// A series started again meanwhile has its own watcher, which takes over.
+				if (thWait4EndOfSeries != Thread.CurrentThread)
+					break;
+
 				if (_camViews.Count > 0)
 				{
 					savedNumOfFrames = 0;
 
-					foreach (CamView View in _camViews)
+					// A copy, as the UI thread may add a view meanwhile.
+					foreach (CamView View in _camViews.ToArray())
 						savedNumOfFrames += View.amSavedImages;
 
 					// Если необходимое количество кадров сохранено
@@ -725,7 +730,11 @@ namespace obdaTix.View
 					}
 				}
 				else
+				{
+					// With no camera view there is nothing to stop; only the caption goes back.
+					Dispatcher.BeginInvoke(new System.Action(() => butSaveSeries.Content = "Сохранить серию"), null);
 					break;
+				}
 			}
 		}
 
