@@ -610,6 +610,9 @@ namespace obdaTix.View
          while (true)
          {
             Thread.Sleep(500);
+            // A series started again meanwhile has its own watcher, which takes over.
+            if (thWait4EndOfSeries != Thread.CurrentThread)
+               break;
             if ((amSavedImages >= framesAmount) || !saveSeries)
             {
                // This runs on a background thread, so UI changes go through the dispatcher.
