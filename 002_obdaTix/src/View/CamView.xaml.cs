@@ -1165,14 +1165,10 @@ namespace obdaTix.View
                // px divider, h1 = 721.
                int h1 = (int)(this.ActualHeight - gridTop.RowDefinitions[0].ActualHeight - VideoPanelDivider.ActualHeight - 15);
                double hmashtab;
-               // In double-frame mode two images are stacked, so each frame gets half the height,
-               // short or tall.
+               // In double-frame mode two images are stacked, so each frame gets half the height.
                if (this.CamInputMode == enCamInputMode.enDoubleframe)
                {
-                  if (h < h1 / 2)
-                     hmashtab = (double)h1 / 2 / h;
-                  else
-                     hmashtab = (double)h1 / 2 / h;
+                  hmashtab = (double)h1 / 2 / h;
                }
                else
                {
