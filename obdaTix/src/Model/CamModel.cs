@@ -123,20 +123,20 @@ namespace obdaTix.Model
                 VsComSetting set = reg.Current;
                 switch (set.ID)
                 {
-                    case 12337:
+                    case (int)enIdentificator.SID_MODE:
                         _modeSetting = set;
                         break;
-                    case 12292:
+                    case (int)enIdentificator.SID_EXPOSITION:
                         _exposSetting = set;
                         break;
-                    case 12290:
+                    case (int)enIdentificator.SID_PERIOD:
                         _periodSetting = set;
                         break;
-                    case 12548:
+                    case (int)enIdentificator.SID_INFO_CAMERA_SERNUM:
                         serNum = set.StringObj.Value;
                         break;
 
-                    case 12313:
+                    case (int)enIdentificator.SID_ROI_W:
                         _widSetting = set;
                         // The original width is kept so binning always divides the full sensor
                         // width, not an already binned one.
@@ -147,7 +147,7 @@ namespace obdaTix.Model
                         _syncModeSetting = set;
                         break;
 
-                    case 12314:
+                    case (int)enIdentificator.SID_ROI_H:
                         _hig = _origHig = set.ScalarObj.Value;
                         _higSetting = set;
                         break;
