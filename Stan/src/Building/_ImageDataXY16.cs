@@ -92,11 +92,11 @@ namespace Building
             len = wid * hig;
             // A new array is built, so later changes to arr are not seen here.
             data = new ushort[hig, wid];
-            int helper=0;
+            int index=0;
             // arr is laid out row by row; element i * width + j becomes data[i, j].
             for (int i = 0; i < height; ++i)
-                for (int j = 0; j < width; ++j, ++helper)
-                    data[i, j] = arr[helper];
+                for (int j = 0; j < width; ++j, ++index)
+                    data[i, j] = arr[index];
         }
 
         /// <summary>
@@ -143,13 +143,11 @@ namespace Building
         public unsafe Bitmap ToBmp()
         {
             Bitmap b = new Bitmap(wid, hig);
-            BitmapData bmData = null;
             // The bitmap is always 24bpp, whatever pixelFormat holds.
-            bmData = b.LockBits(new Rectangle(0, 0, wid, hig), ImageLockMode.WriteOnly, PixelFormat.Format24bppRgb);
+            BitmapData bmData = b.LockBits(new Rectangle(0, 0, wid, hig), ImageLockMode.WriteOnly, PixelFormat.Format24bppRgb);
 
-            int nOffset = (int)(bmData.Stride - wid * 3);
+            int nOffset = bmData.Stride - wid * 3;
             byte* ptr = (byte*)bmData.Scan0.ToPointer();
-            byte* ptr0 = ptr;
             // Наверное, можно сделать это быстрее, используя отдельные индексы к вычислению Red, Blue и Green из Stan.RGB, но здесь и так неплохо.
             for (int i = 0, j=0; i < hig; ++i)
                 for (j = 0; j < wid; ++j)

@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Forms;
 using System.Windows.Media;
-using System.Diagnostics;
 
 namespace Stan.Controls
 {
@@ -89,15 +88,11 @@ namespace Stan.Controls
             if (num == -1) num = 0;
 
             if (num != -1)
-                this.Top = (double)(this.Height * num) + 100;
+                this.Top = this.Height * num + 100;
 
             // Left centres the box on the parent; with a parent at X 100 and width 800, and a box
             // 200 wide, Left is 400.
             Left = parent.Location.X + (parent.Size.Width - this.Width)/2;
-            using (Process process = Process.GetCurrentProcess())
-            {
-                IntPtr handle = process.MainWindowHandle;
-            }
         }
     }
 }

@@ -118,8 +118,7 @@ namespace Stan.Tools
         myAdoSqlCommand.Parameters.AddWithValue("@name", record.name);
         myAdoSqlCommand.Parameters.AddWithValue("@date", record.date);
 
-        int a = myAdoSqlCommand.ExecuteNonQuery();
-        if (a < 1) { return false; }
+        if (myAdoSqlCommand.ExecuteNonQuery() < 1) { return false; }
       }
       catch (Exception ex)
       {
@@ -158,7 +157,6 @@ namespace Stan.Tools
 
       List<shDBRecord> ret = new List<shDBRecord>(amRecords);
 
-      int cnt = 0;
       try
       {
         myAdoSqlCommand = new SQLiteCommand(connection);
@@ -182,7 +180,6 @@ namespace Stan.Tools
               rc.num_auto = (long)reader["num_auto"];
 
               ret.Add(rc);
-              cnt++;
             }
           }
           else

@@ -50,11 +50,11 @@ namespace Stan._Image
             if (data != null)
             {
                 // Зануление гистограммы
-                int token = data.Length;
+                int binCount = data.Length;
                 fixed (long* d = data)
                 {
                     long* pd = d;
-                    for (int i = 0; i < token; ++i, ++pd)
+                    for (int i = 0; i < binCount; ++i, ++pd)
                         *pd = 0;
                 }
             }

@@ -68,11 +68,11 @@ namespace Stan._Image
             if (dataG != null)
             {
                 // Зануление гистограммы
-                int token = dataG.Length;
+                int binCount = dataG.Length;
                 fixed (long* dr = dataR, db = dataB, dg = dataG)
                 {
                     long* pdr = dr, pdb = db, pdg = dg;
-                    for (int i = 0; i < token; ++i, ++pdr, ++pdb, ++pdg)
+                    for (int i = 0; i < binCount; ++i, ++pdr, ++pdb, ++pdg)
                         *pdr = *pdb = *pdg = 0;
                 }
             }
@@ -91,17 +91,17 @@ namespace Stan._Image
             maxValueR = maxValueG = maxValueB = 0;
             for (int i = 0; i < len; ++i)
             {
-                var acc = (source[i]);
-                int col = acc.blue >> shift;
+                var pixel = source[i];
+                int col = pixel.blue >> shift;
                 ++dataB[col]; 
                 if (maxValueB < dataB[col]) 
                     maxValueB = dataB[col];
                 // Red
-                col = acc.red >> shift;
+                col = pixel.red >> shift;
                 ++dataR[col];
                 if (maxValueR < dataR[col]) maxValueR = dataR[col];
 
-                col = acc.green >> shift;
+                col = pixel.green >> shift;
                 ++dataG[col];
                 if (maxValueG < dataG[col]) maxValueG = dataG[col];
             }

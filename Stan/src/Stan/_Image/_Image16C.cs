@@ -111,15 +111,12 @@ namespace Stan._Image
         {
             // The bitmap always has 24 bits per pixel, whatever pixelFormat holds.
             Bitmap b = new Bitmap(wid, hig);
-            BitmapData bmData = null;
-
-            bmData = b.LockBits(new Rectangle(0, 0, wid, hig), ImageLockMode.WriteOnly, PixelFormat.Format24bppRgb);
+            BitmapData bmData = b.LockBits(new Rectangle(0, 0, wid, hig), ImageLockMode.WriteOnly, PixelFormat.Format24bppRgb);
             // Stride is rounded up to a multiple of 4 bytes. For wid = 5 the stride is 16 and the
             // row data is 15 bytes, so 1 padding byte is skipped at the start of every row after
             // the first.
             int nOffset = bmData.Stride - wid * 3;
             byte* ptr = (byte*)bmData.Scan0.ToPointer();
-            byte* ptr0 = ptr;
             // Наверное, можно сделать это быстрее, используя отдельные индексы к вычислению Red, Blue и Green из Stan.RGB, но здесь и так неплохо.
             for (int i = 0, x = 0, y = 0; y < hig; ++y)
             {
@@ -182,9 +179,9 @@ namespace Stan._Image
                     // RGBPixel is copied as three ushorts in a row, so the loop moves len * 3
                     // words. This depends on RGBPixel holding exactly three ushort fields with no
                     // padding.
-                    int token = len * 3;
+                    int wordCount = len * 3;
                     ushort* p = (ushort*)target, s = (ushort*)source;
-                    for (int i = 0; i < token; i++)
+                    for (int i = 0; i < wordCount; i++)
                     { *p = *s; ++s; ++p; }
                 }
             // isColor is not copied here, and neither is the histogram.
@@ -202,12 +199,12 @@ namespace Stan._Image
             // stay as they were.
             if (im.len != len)
                 throw new System.ArgumentException("_Image16Color.Copy: изображения разного размера");
-            int token = len * 3;
+            int wordCount = len * 3;
             fixed (RGBPixel* source = this.data)
                 fixed (RGBPixel* target = im.data)
                 {
                     ushort* p = (ushort*)target, s = (ushort*)source;
-                    for (int i = 0; i < token; i++)
+                    for (int i = 0; i < wordCount; i++)
                     { *p = *s; ++s; ++p; }
                 }
         }

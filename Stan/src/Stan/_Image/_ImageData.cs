@@ -136,28 +136,24 @@ namespace Stan._Image
             System.Drawing.Imaging.BitmapData bmData = bmp.LockBits(new Rectangle(0, 0, wid, hig), System.Drawing.Imaging.ImageLockMode.WriteOnly, System.Drawing.Imaging.PixelFormat.Format24bppRgb);
 
             // This is the number of padding bytes per row after the 3 * wid pixel bytes.
-            int nOffset = (int)(bmData.Stride - wid * 3);
+            int nOffset = bmData.Stride - wid * 3;
             byte* ptr = (byte*)bmData.Scan0.ToPointer();
-            byte* ptr0 = ptr;
             // Наверное, можно сделать это быстрее, используя отдельные индексы к вычислению Red, Blue и Green из Stan.RGB, но здесь и так неплохо.
-            int lll = data.Length;
-
-            T[] dlocal = data;
             T p;
             byte pix;
-            for (int i = 0, x = 0, y = 0; i < lll; ++i)
+            for (int i = 0; i < data.Length; ++i)
             {
                 // Если ширина != длина, то учитывать выравнивание.
-                if ((i != 0) && (i % wid == 0)) ptr = (byte*)(ptr + nOffset);
+                if ((i != 0) && (i % wid == 0)) ptr += nOffset;
 
-                p = dlocal[i];
+                p = data[i];
                 // T is boxed and unboxed as int, so for any T other than int this throws an
                 // InvalidCastException. Bits 8..15 become the grey level.
                 pix = (byte)(((int)(object)p >> 8) & 0xff);
-                *ptr = (byte)(pix);
-                *(ptr + 1) = (byte)(pix);
-                *(ptr + 2) = (byte)(pix);
-                ptr = (byte*)(ptr + 3);
+                *ptr = pix;
+                *(ptr + 1) = pix;
+                *(ptr + 2) = pix;
+                ptr += 3;
 
             }
 
@@ -176,10 +172,7 @@ namespace Stan._Image
             im.len = this.len;
             im.wid = this.wid;
             im.hig = this.hig;
-            {
-                int lenlokal = len;
-                for (int i = 0; i < lenlokal; ++i) im.data[i] = this.data[i];
-            }
+            for (int i = 0; i < len; ++i) im.data[i] = this.data[i];
         }
 
 

@@ -102,26 +102,21 @@ namespace Stan._Image
 (new Rectangle(0, 0, wid, hig), ImageLockMode.WriteOnly, PixelFormat.Format24bppRgb);
       // Padding bytes per 24-bit row that must be skipped; this can be 0 when wid * 3 is a
       // multiple of 4.
-      int dims = bmd.Stride - wid * 3;
+      int padding = bmd.Stride - wid * 3;
 
 
-      byte* imgPtr = (byte*)(bmd.Scan0.ToPointer());
-      byte[] buffer;
-      byte* ptr = imgPtr;
-      int length = data.Length;
-      for (int i = 0; i < length; i++)
+      byte* ptr = (byte*)(bmd.Scan0.ToPointer());
+      for (int i = 0; i < data.Length; i++)
       {
         // The high byte is the gray level; 0xFF00 becomes 255, and it is written to all three
         // channels.
-        int b = ((int)data[i] >> 8) & 0xff;
+        int b = (data[i] >> 8) & 0xff;
 
-        buffer = new byte[] { (byte)b, (byte)b, (byte)b };
-
-        *ptr++ = buffer[0];
-        *ptr++ = buffer[1];
-        *ptr++ = buffer[2];
+        *ptr++ = (byte)b;
+        *ptr++ = (byte)b;
+        *ptr++ = (byte)b;
         // Move to the next row after the last pixel, because the stride can exceed wid * 3.
-        if ((i + 1) % wid == 0) { ptr += dims; }
+        if ((i + 1) % wid == 0) { ptr += padding; }
       }
       bmp.UnlockBits(bmd);
 

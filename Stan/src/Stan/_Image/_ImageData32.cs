@@ -110,27 +110,22 @@ namespace Stan._Image
             (new Rectangle(0, 0, wid, hig), ImageLockMode.WriteOnly, PixelFormat.Format24bppRgb);
       // Padding bytes at the end of each locked row: for a width of 5, 15 bytes of pixels in a
       // 16-byte stride leave 1 byte to skip.
-      int dims = bmd.Stride - wid * 3;
+      int padding = bmd.Stride - wid * 3;
 
 
-      byte* imgPtr = (byte*)(bmd.Scan0.ToPointer());
-      byte[] buffer;
-      byte* ptr = imgPtr;
-      int length = data.Length;
-      for (int i = 0; i < length; i++)
+      byte* ptr = (byte*)(bmd.Scan0.ToPointer());
+      for (int i = 0; i < data.Length; i++)
       {
         // Takes bits 8..15, the inverse of the << 8 in BitmapBytes; for example 0x7F00 becomes
         // 127.
         int b = (int)(data[i] >> 8) & 0xff;
 
-        buffer = new byte[] { (byte)b, (byte)b, (byte)b };
-
-        *ptr++ = buffer[0];
-        *ptr++ = buffer[1];
-        *ptr++ = buffer[2];
+        *ptr++ = (byte)b;
+        *ptr++ = (byte)b;
+        *ptr++ = (byte)b;
         // After the last pixel of each row, jump over the stride padding to the start of the next
         // row.
-        if ((i + 1) % wid == 0) { ptr += dims; }
+        if ((i + 1) % wid == 0) { ptr += padding; }
       }
       // The bitmap must be unlocked before GDI+ can draw it or lock it again.
       bmp.UnlockBits(bmd);

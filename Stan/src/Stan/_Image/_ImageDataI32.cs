@@ -146,25 +146,21 @@ namespace Stan._Image
             // rounded up to 4 bytes.
             int nOffset = bmData.Stride - wid * 3;
             byte* ptr = (byte*)bmData.Scan0.ToPointer();
-            byte* ptr0 = ptr;
             // Наверное, можно сделать это быстрее, используя отдельные индексы к вычислению Red, Blue и Green из Stan.RGB, но здесь и так неплохо.
-            int lll = data.Length;
-
-            int[] dlocal = data;
-            for (int i = 0; i < lll; ++i)
+            for (int i = 0; i < data.Length; ++i)
             {
                 // Padding is skipped each time i crosses a row boundary (a multiple of wid). The
                 // loop runs to data.Length, so data must not be longer than wid * hig.
-                if ((i != 0) && (i % wid == 0)) ptr = (byte*)(ptr + nOffset);
+                if ((i != 0) && (i % wid == 0)) ptr += nOffset;
 
                 // Only bits 8..15 are kept, so 0x1234 gives 0x12 and higher bits are lost. The
                 // value is written to all three channels to make a grey pixel.
-                int pix = (dlocal[i] >> 8) & 0xff;
+                int pix = (data[i] >> 8) & 0xff;
                                 
-                *ptr = (byte)(pix);
-                *(ptr + 1) = (byte)(pix);
-                *(ptr + 2) = (byte)(pix);
-                ptr = (byte*)(ptr + 3);
+                *ptr = (byte)pix;
+                *(ptr + 1) = (byte)pix;
+                *(ptr + 2) = (byte)pix;
+                ptr += 3;
 
             }
 
@@ -181,10 +177,7 @@ namespace Stan._Image
         {
             // Only the total length is compared; the width and height of im are not changed.
             if (im.len != len) throw new System.ArgumentException("_ImageData32.Copy: изображения разного размера");
-            {
-                int lenLocal = len;
-                for (int i = 0; i < lenLocal; ++i) im.data[i] = this.data[i];
-            }
+            for (int i = 0; i < len; ++i) im.data[i] = this.data[i];
         }
 
         /// <summary>
