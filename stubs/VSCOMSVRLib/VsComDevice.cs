@@ -66,6 +66,7 @@ namespace VSCOMSVRLib
         private const int SensorWidth = 1280, SensorHeight = 1024, BinMax = 4;
         internal const int Idle = 20494, Capture = 20495, UnitPix = 16385, UnitUs = 16386, UnitMs = 16387;
         internal const int Internal = 20481, Soft = 20482, External = 20483;
+        private const int Scalar = 4097, EnumType = 4098, Text = 4099, Info = 8193, Sync = 8194, Adjust = 8195;
 
         private readonly List<VsComSetting> _settings = new List<VsComSetting>();
         private readonly VsComSetting _mode, _period, _width, _height, _syncSource;
@@ -76,20 +77,19 @@ namespace VSCOMSVRLib
 
         internal VsComDevice(string serialNumber)
         {
-            const int scalar = 4097, enumType = 4098, text = 4099, info = 8193, sync = 8194, adjust = 8195;
-            Add(12548, text, info, "Серийный номер").StringObj = new VsComString { Value = serialNumber };
-            _mode = AddEnum(12337, sync, "Режим захвата", Capture, new VsComPair(Capture, "Захват"), new VsComPair(Idle, "Ожидание"));
+            Add(12548, Text, Info, "Серийный номер").StringObj = new VsComString { Value = serialNumber };
+            _mode = AddEnum(12337, Sync, "Режим захвата", Capture, new VsComPair(Capture, "Захват"), new VsComPair(Idle, "Ожидание"));
             _mode.EnumObj.changed = () => { if (_mode.EnumObj.ValueID == Idle) _running = false; };
-            _syncSource = AddEnum(12321, sync, "Источник синхронизации", Internal,
+            _syncSource = AddEnum(12321, Sync, "Источник синхронизации", Internal,
                 new VsComPair(Internal, "Внутренняя"), new VsComPair(Soft, "Программная"), new VsComPair(External, "Внешняя"));
-            AddEnum(12322, sync, "Режим синхронизации", 20484,
+            AddEnum(12322, Sync, "Режим синхронизации", 20484,
                 new VsComPair(20484, "Одиночный кадр"), new VsComPair(20485, "Двойной кадр"), new VsComPair(20486, "Серия кадров"));
-            _period = AddScalar(12290, adjust, "Период", 100, 1, 1000000, UnitMs, UnitUs, UnitMs);
-            AddScalar(12292, adjust, "Экспозиция", 50, 1, 1000000, UnitMs, UnitUs, UnitMs);
-            _width = AddScalar(12313, adjust, "Ширина", SensorWidth, 1, SensorWidth, UnitPix, UnitPix);
-            _height = AddScalar(12314, adjust, "Высота", SensorHeight, 1, SensorHeight, UnitPix, UnitPix);
-            AddScalar(12315, adjust, "Биннинг по X", 1, 1, BinMax, 0).ScalarObj.extra[ID.ID_Sensor_Bin_Max] = BinMax;
-            AddScalar(12316, adjust, "Биннинг по Y", 1, 1, BinMax, 0).ScalarObj.extra[ID.ID_Sensor_Bin_Max] = BinMax;
+            _period = AddScalar(12290, Adjust, "Период", 100, 1, 1000000, UnitMs, UnitUs, UnitMs);
+            AddScalar(12292, Adjust, "Экспозиция", 50, 1, 1000000, UnitMs, UnitUs, UnitMs);
+            _width = AddScalar(12313, Adjust, "Ширина", SensorWidth, 1, SensorWidth, UnitPix, UnitPix);
+            _height = AddScalar(12314, Adjust, "Высота", SensorHeight, 1, SensorHeight, UnitPix, UnitPix);
+            AddScalar(12315, Adjust, "Биннинг по X", 1, 1, BinMax, 0).ScalarObj.extra[ID.ID_Sensor_Bin_Max] = BinMax;
+            AddScalar(12316, Adjust, "Биннинг по Y", 1, 1, BinMax, 0).ScalarObj.extra[ID.ID_Sensor_Bin_Max] = BinMax;
         }
 
         private VsComSetting Add(int id, int type, int group, string name)
@@ -101,7 +101,7 @@ namespace VSCOMSVRLib
 
         private VsComSetting AddEnum(int id, int group, string name, int value, params VsComPair[] values)
         {
-            var s = Add(id, 4098, group, name);
+            var s = Add(id, EnumType, group, name);
             s.EnumObj = new VsComEnum();
             s.EnumObj.values.AddRange(values);
             s.EnumObj.ValueID = value;
@@ -110,7 +110,7 @@ namespace VSCOMSVRLib
 
         private VsComSetting AddScalar(int id, int group, string name, int value, int min, int max, int unit, params int[] units)
         {
-            var s = Add(id, 4097, group, name);
+            var s = Add(id, Scalar, group, name);
             s.ScalarObj = new VsComScalar { min = min, max = max, Unit = unit };
             foreach (int u in units)
                 s.ScalarObj.units.Add(new VsComPair(u, u == UnitPix ? "пикс" : u == UnitUs ? "мкс" : "мс"));
