@@ -21,8 +21,7 @@ namespace obdaTix
         /// </summary>
         public App() : base()
         {
-            Process p = Process.GetCurrentProcess();
-            p.PriorityClass = ProcessPriorityClass.AboveNormal;
+            Process.GetCurrentProcess().PriorityClass = ProcessPriorityClass.AboveNormal;
 
             if (RunOnlyOne.ChekRunProgramm("@Stan!"))
             {

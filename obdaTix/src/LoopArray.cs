@@ -33,12 +33,12 @@ namespace obdaTix
             {
                 // The index wraps to 0 after the last slot, e.g. with 4 items Pop takes 0, 1, 2,
                 // 3, 0.
-                LoopArrayItem tt = _items[_begin++];
+                LoopArrayItem item = _items[_begin++];
                 if (_begin == _items.Length)
                     _begin = 0;
 
-                tt.free = false;
-                return tt.element;
+                item.free = false;
+                return item.element;
             }
                 else
                 throw new DorlaDorException("Нет свободного элемента в цикличном массиве");
@@ -49,8 +49,8 @@ namespace obdaTix
         {
             // Expects elem.tag to hold its LoopArrayItem; the cast throws if it holds another
             // type.
-            LoopArrayItem tt = (LoopArrayItem)elem.tag;
-            tt.free = true;
+            LoopArrayItem item = (LoopArrayItem)elem.tag;
+            item.free = true;
 
             // Push only moves _end; it does not put elem back into a particular slot.
             if (++_end == _items.Length)

@@ -33,7 +33,7 @@ namespace obdaTix.Model
                     ushort v = mono.data[i];
                     _colorImage.data[i].red = v;
                     _colorImage.data[i].green = (ushort)(v >> 1);
-                    _colorImage.data[i].blue = (ushort)(65535 - v);
+                    _colorImage.data[i].blue = (ushort)(ushort.MaxValue - v);
                 }
             }
         }

@@ -89,21 +89,21 @@ namespace obdaTix.Model
             var len = camSettings.Count;
             for (int cyc = 0; cyc < len; cyc++)
             {
-                SettingCam rr = camSettings[cyc];
+                SettingCam camSetting = camSettings[cyc];
 
-                if (rr.ID == enIdentificator.SID_EXPOSITION)
-                    _exposSetting = rr;
+                if (camSetting.ID == enIdentificator.SID_EXPOSITION)
+                    _exposSetting = camSetting;
                 else
-               if (rr.ID == enIdentificator.SID_PERIOD)
-                    _periodSetting = rr;
+               if (camSetting.ID == enIdentificator.SID_PERIOD)
+                    _periodSetting = camSetting;
                 else
-                    if (rr.ID == enIdentificator.SID_INFO_CAMERA_SERNUM)
-                    serNum = rr.StringObj.ValueStr;
+                    if (camSetting.ID == enIdentificator.SID_INFO_CAMERA_SERNUM)
+                    serNum = camSetting.StringObj.ValueStr;
                 else
-                    if (rr.ID == enIdentificator.SID_EXPOSITION)
-                    _exposSetting = rr;
+                    if (camSetting.ID == enIdentificator.SID_EXPOSITION)
+                    _exposSetting = camSetting;
 
-                Setting v = new Setting(rr);
+                Setting v = new Setting(camSetting);
                 _settings.Add(v);
             }
              return _settings;

@@ -33,9 +33,7 @@ namespace obdaTix.Model
             // the ArgumentException.
             if (ext == ".tiff")
             {
-                IImage im = Help.LoadTIFF(fileName, out mData);
-
-                ai = (_Image16G)im;
+                ai = Help.LoadTIFF(fileName, out mData);
             }
             else if (ext == ".bmp")
                 ai = Help.LoadBMP(fileName);
@@ -102,7 +100,7 @@ namespace obdaTix.Model
             // *****************************************  FileName - start  ***************************
 
             SettingCam sc = new SettingCam();
-            sc.StringObj.ValueStr = Path.GetFileName(fileName); ;
+            sc.StringObj.ValueStr = Path.GetFileName(fileName);
 
             sc.DescriptionShort = "Имя файла изображения";
             sc.DescriptionLong = sc.DescriptionShort;

@@ -117,10 +117,10 @@ namespace obdaTix.Model
         {
             List<Setting> sets = new List<Setting>(10);
 
-            VsComSettingIterator reg = _deviceReg.Settings;
-            for( reg.Reset(); reg.End == 0; reg.Next())
+            VsComSettingIterator iterator = _deviceReg.Settings;
+            for( iterator.Reset(); iterator.End == 0; iterator.Next())
             {
-                VsComSetting set = reg.Current;
+                VsComSetting set = iterator.Current;
                 switch (set.ID)
                 {
                     case (int)enIdentificator.SID_MODE:
@@ -232,7 +232,7 @@ namespace obdaTix.Model
         {
             if (_deviceReg != null)
             {
-                int reg = _modeSetting.EnumObj.ValueID;         // запоминаем старый режим
+                int oldMode = _modeSetting.EnumObj.ValueID;         // запоминаем старый режим
                 _modeSetting.EnumObj.ValueID = 20494;           // режим захвата (режеим Idle)
 
                 System.Threading.Thread.Sleep(400);
@@ -241,7 +241,7 @@ namespace obdaTix.Model
 
                 _stopwatch.Stop();
 
-                _modeSetting.EnumObj.ValueID = reg;             // возвращаем старый режим
+                _modeSetting.EnumObj.ValueID = oldMode;             // возвращаем старый режим
                 Debug.WriteLine("Camera Stoped");
 
                 ClearBuf();

@@ -328,7 +328,6 @@ namespace obdaTix.View
                        new PerformanceCounter
                        ("Process", "% Processor Time",
                          "_Total");
-      string n = GData.GetProgName();
       PerformanceCounter process_cpu =
                        new PerformanceCounter
                        ("Process", "% Processor Time",
@@ -474,7 +473,7 @@ namespace obdaTix.View
             else
             {
                butStart.Content = "Стоп";
-               DirectoryInfo di = Directory.CreateDirectory(Singleton<GData>.Instance.settings.savePath);
+               Directory.CreateDirectory(Singleton<GData>.Instance.settings.savePath);
                amSavedImages = 0;
             }
          }
@@ -585,7 +584,7 @@ namespace obdaTix.View
          thWait4EndOfSeries.Priority = ThreadPriority.BelowNormal;
          thWait4EndOfSeries.Name = "Wait4EndOfSeries";
          thWait4EndOfSeries.Start();
-         DirectoryInfo di = Directory.CreateDirectory(Singleton<GData>.Instance.settings.savePath);
+         Directory.CreateDirectory(Singleton<GData>.Instance.settings.savePath);
          amSavedImages = 0;
          _writeEnable = true;
       }
@@ -779,9 +778,7 @@ namespace obdaTix.View
                if (_writeEnable && amSavedImages < amFrames)
                {
                   amSavedImages++;
-                  if (Save2File(im))
-                  {
-                  }
+                  Save2File(im);
                }
 
                UpdateControls();
@@ -959,8 +956,7 @@ namespace obdaTix.View
          if (FlipV) flipVFilter.ProcessFilter(data, null, 0);
          if (_gain > 1)
          {
-            var gain = _gain;
-            gainFilter.ProcessFilter(data, null, gain);
+            gainFilter.ProcessFilter(data, null, _gain);
          }
       }
 
@@ -988,8 +984,8 @@ namespace obdaTix.View
 
             if (origin < 0)
                origin = 0;
-            if (origin > (1 << 16) - 1)
-               origin = (1 << 16) - 1;
+            if (origin > ushort.MaxValue)
+               origin = ushort.MaxValue;
             data[i] = (ushort)origin;
          }
       }
@@ -1003,7 +999,7 @@ namespace obdaTix.View
          if (OddImage != null)
          {
             // The filters run on a copy, so this call leaves OddImage unchanged.
-            _Image16G newImage =(_Image16G) OddImage.Clone();
+            _Image16G newImage = OddImage.Clone();
             ProcessFilters(newImage);
             _Image2Bitmap(newImage, image);
          }
@@ -1187,7 +1183,7 @@ namespace obdaTix.View
                   _mashtab = wmashtab;
                else
                   _mashtab = hmashtab;
-               _mashtab = Math.Round(_mashtab / 1, 2);
+               _mashtab = Math.Round(_mashtab, 2);
             }
             else
                if (mashtabType == enMashtabType.enHorizontal)

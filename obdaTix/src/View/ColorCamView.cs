@@ -57,7 +57,7 @@ namespace obdaTix.View
                         return;
                     continue;
                 }
-                _Image16C thisImage = (_Image16C)(dataCollection.PopDataBuf());
+                _Image16C thisImage = (_Image16C)dataCollection.PopDataBuf();
                 if (thisImage == null)
                 {
                     continue;
@@ -81,13 +81,13 @@ namespace obdaTix.View
                     else
                         OddImage = thisImage.Clone();
 
-                    int fr;
+                    int amFrames;
                     // In double-frame mode each shot has two frames, so twice amFrames must be
                     // saved. For example, amFrames 5 gives a limit of 10.
-                    fr = _camInputMode != enCamInputMode.enDoubleframe
+                    amFrames = _camInputMode != enCamInputMode.enDoubleframe
                         ? Singleton<GData>.Instance.settings.amFrames
                         : Singleton<GData>.Instance.settings.amFrames*2;
-                    if (_writeEnable && amSavedImages < fr)
+                    if (_writeEnable && amSavedImages < amFrames)
                     {
                         amSavedImages += 1;
                         Save2File(thisImage);
@@ -155,7 +155,7 @@ namespace obdaTix.View
                     new CallDispathImageDelegate(CallDispathImage), iimage);
                 return;
             }
-            _Image16C _image = (_Image16C)(iimage);
+            _Image16C _image = (_Image16C)iimage;
             long curDur = _stopwatch4FpsAdjust.ElapsedMilliseconds;
             long add = curDur - _oldDur4Adjust;
             _oldDur4Adjust = curDur;
@@ -223,9 +223,9 @@ namespace obdaTix.View
             {
                 // Filters run on a clone, so the stored OddImage is not flipped or amplified twice
                 // when it is redrawn.
-                var ncur = OddImage.Clone();
-                ProcessFilters(ncur);
-                _Image2Bitmap(ncur, image);
+                var newImage = OddImage.Clone();
+                ProcessFilters(newImage);
+                _Image2Bitmap(newImage, image);
             }
         }
        
@@ -283,7 +283,7 @@ namespace obdaTix.View
                     // Luma weights 0.299, 0.587 and 0.114 add up to 1, so white 65535 stays at
                     // 65535; the clamp covers rounding.
                     int bright = (int)(0.299 * pix.red + 0.587 * pix.green + 0.114 * pix.blue);
-                    if (bright > 65535) bright = 65535;
+                    if (bright > ushort.MaxValue) bright = ushort.MaxValue;
                     labelBrightness.Content = string.Format("{0}:{1} - 0x{2:x}", (int)point.X, (int)point.Y, bright);
                 }
                 else labelBrightness.Content = "Масштаб не 100%";

@@ -12,10 +12,10 @@ namespace obdaTix.View
             FrameworkElement el = container as FrameworkElement;
             if (el != null &&  item != null && item is ViewModel.Setting)
             {
-                ViewModel.Setting tsk = item as ViewModel.Setting;
+                ViewModel.Setting setting = item as ViewModel.Setting;
                 // The key is the setting's DisplayUnitsAs followed by "Template". FindResource
                 // throws when no resource has that key.
-                return el.FindResource(tsk.DisplayUnitsAs + "Template"
+                return el.FindResource(setting.DisplayUnitsAs + "Template"
                   ) as DataTemplate;
             }
 

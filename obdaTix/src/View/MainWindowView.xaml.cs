@@ -47,27 +47,27 @@ namespace obdaTix.View
 		/// </summary>
 		private void SaveCamerasSettings()
 		{
-			SaveFileDialog openFileDialog = new SaveFileDialog();
+			SaveFileDialog saveFileDialog = new SaveFileDialog();
 			
-			openFileDialog.DefaultExt = ".settings";
-			openFileDialog.Filter = "файлы настроек(.settings)|*.settings";
-            openFileDialog.InitialDirectory = GData.GetProgPath();
-			openFileDialog.OverwritePrompt = true;
+			saveFileDialog.DefaultExt = ".settings";
+			saveFileDialog.Filter = "файлы настроек(.settings)|*.settings";
+            saveFileDialog.InitialDirectory = GData.GetProgPath();
+			saveFileDialog.OverwritePrompt = true;
 
 		    // One dialog per active view, in list order. Cancelling skips only that view.
 		    foreach (CamView camView in _camViews)
 		    {
-                openFileDialog.Title = "Сохранение для серийного номера " + camView.VModel.Sn;
+                saveFileDialog.Title = "Сохранение для серийного номера " + camView.VModel.Sn;
                 // The name is prefilled with the serial number and a wildcard, e.g. serial 1234
                 // gives "1234_*.settings".
-                openFileDialog.FileName = camView.VModel.Sn + "_*.settings";
+                saveFileDialog.FileName = camView.VModel.Sn + "_*.settings";
 
-		        bool? result = openFileDialog.ShowDialog();
+		        bool? result = saveFileDialog.ShowDialog();
 
 		        // Если все нормально, то сохраняем настройки
 		        if ((bool) result)
 		        {
-                    camView.VModel.SaveCameraSettings(openFileDialog.FileName);
+                    camView.VModel.SaveCameraSettings(saveFileDialog.FileName);
 		        }
 		    }
 		}
@@ -195,7 +195,7 @@ namespace obdaTix.View
             {
                 // This probe forces the counter lookup, so a missing "BelviTia" instance throws
                 // here rather than on the first tick. The value itself is discarded.
-                var ppp = process_cpu.NextValue();
+                process_cpu.NextValue();
             }
             catch (InvalidOperationException ex)
             {
@@ -210,8 +210,6 @@ namespace obdaTix.View
 			timer.Interval = new System.TimeSpan(0, 0, 0, 0, 300);
 			Thread.Sleep(100);
 			timer.Start();
-
-            String progName = GData.GetProgName();
 		}
 
         /// <summary>
@@ -279,7 +277,7 @@ namespace obdaTix.View
                 if (_camViews.Count == 1)
                 {
                     Cam4CommonSets.SetSettings(_camViews[0].VModel.Settings);
-                    dataGrid.ItemsSource = (System.Collections.IEnumerable)Cam4CommonSets.Settings;
+                    dataGrid.ItemsSource = Cam4CommonSets.Settings;
                     dataGrid.DataContext = _camViews[0].VModel.Settings;
                 }
             }
@@ -314,8 +312,6 @@ namespace obdaTix.View
 
         void AfterLoad(object sender, RoutedEventArgs e)
         {
-            DirectoryInfo directory;
-            
             // Создаем, в случае необходимости директорию, 
             // куда сохраняем кадры
             try
@@ -323,7 +319,7 @@ namespace obdaTix.View
                 // CreateDirectory does nothing if the folder exists. The program settings are
                 // already loaded, so it uses the savePath from the settings file. On failure the
                 // settings dialog opens so another path can be chosen.
-                directory = Directory.CreateDirectory(GData.Instance.settings.savePath);
+                Directory.CreateDirectory(GData.Instance.settings.savePath);
             }
             catch (Exception ex)
             {
@@ -356,9 +352,7 @@ namespace obdaTix.View
         /// <param name="e"></param>
         void ChoiceCamCommand_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            ICommand lmd = ((MainViewModel)(this.DataContext)).ChoiceCamCommand;
-            
-            lmd.Execute(null);
+            ((MainViewModel)(this.DataContext)).ChoiceCamCommand.Execute(null);
         }
 
         /// <summary>

@@ -71,14 +71,13 @@ namespace obdaTix.View
                 rec.Source = wb;
             }
 
-            WriteableBitmap wbt = wb;
             // BackBuffer may be written only between Lock and Unlock.
-            wbt.Lock();
+            wb.Lock();
 
-            ushort* wpix = (ushort*)wbt.BackBuffer;
+            ushort* wpix = (ushort*)wb.BackBuffer;
             // Stride in ushorts minus one. Example: width 100, stride 208 bytes gives 104 ushorts,
             // endLine 103; after each row of 100 pixels the pointer skips 4 padding pixels.
-            int endLine = wbt.BackBufferStride / 2 - 1;
+            int endLine = wb.BackBufferStride / 2 - 1;
 
             // fixed pins the array so the GC cannot move it during the copy.
             fixed (ushort* pix = imgData.data)
@@ -86,17 +85,16 @@ namespace obdaTix.View
                 ushort* pic = pix;
                 for (int i = 0; i < cnt; i++, pic++, wpix++)
                 {
-                    ushort t = *pic;
-                    *wpix = t;
+                    *wpix = *pic;
 
                     if ((i + 1) % width == 0)
-                        wpix = (ushort*)((wpix + (endLine + 1 - width)));
+                        wpix += endLine + 1 - width;
                 }
             }
 
             // The dirty rect must be added before Unlock, or the new pixels are not shown.
-            wbt.AddDirtyRect(new Int32Rect(0, 0, width, imgData.hig));
-            wbt.Unlock();
+            wb.AddDirtyRect(new Int32Rect(0, 0, width, imgData.hig));
+            wb.Unlock();
             rec.InvalidateVisual();
         }
 

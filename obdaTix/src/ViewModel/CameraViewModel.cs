@@ -444,14 +444,14 @@ namespace obdaTix.ViewModel
         }
         #endregion
 
-        #region RegisterResYHandler(PropertyChangedEventHandler ResXDelegate)
-        public void RegisterResYHandler(System.ComponentModel.PropertyChangedEventHandler ResXDelegate)
+        #region RegisterResYHandler(PropertyChangedEventHandler ResYDelegate)
+        public void RegisterResYHandler(System.ComponentModel.PropertyChangedEventHandler ResYDelegate)
         {
             foreach (Setting set in this.Settings)
             {
                 if (set.Id == enIdentificator.SID_ROI_H)        // ROI_H - размер  матрицы
                 {
-                    set.PropertyChanged += ResXDelegate;
+                    set.PropertyChanged += ResYDelegate;
                     break;
                 }
             }
@@ -459,14 +459,14 @@ namespace obdaTix.ViewModel
         }
         #endregion
 
-        #region RegisterBeginYHandler(PropertyChangedEventHandler ResXDelegate)
-        public void RegisterBeginYHandler(System.ComponentModel.PropertyChangedEventHandler ResXDelegate)
+        #region RegisterBeginYHandler(PropertyChangedEventHandler BeginYDelegate)
+        public void RegisterBeginYHandler(System.ComponentModel.PropertyChangedEventHandler BeginYDelegate)
         {
             foreach (Setting set in this.Settings)
             {
                 if (set.Id == enIdentificator.SID_ROI_Y)        // ROI_Y
                 {
-                    set.PropertyChanged += ResXDelegate;
+                    set.PropertyChanged += BeginYDelegate;
                     break;
                 }
             }
@@ -474,14 +474,14 @@ namespace obdaTix.ViewModel
         }
         #endregion
 
-        #region RegisterBeginXHandler(PropertyChangedEventHandler ResXDelegate)
-        public void RegisterBeginXHandler(System.ComponentModel.PropertyChangedEventHandler ResXDelegate)
+        #region RegisterBeginXHandler(PropertyChangedEventHandler BeginXDelegate)
+        public void RegisterBeginXHandler(System.ComponentModel.PropertyChangedEventHandler BeginXDelegate)
         {
             foreach (Setting set in this.Settings)
             {
                 if (set.Id == enIdentificator.SID_ROI_X)        // ROI_X
                 {
-                    set.PropertyChanged += ResXDelegate;
+                    set.PropertyChanged += BeginXDelegate;
                     break;
                 }
             }
@@ -595,10 +595,10 @@ namespace obdaTix.ViewModel
             {
                 // Missing ROI settings leave 0. Rect throws ArgumentException on a negative width
                 // or height.
-                if (set.Id == enIdentificator.SID_ROI_X) r.X = (double)set.Value;
-                if (set.Id == enIdentificator.SID_ROI_Y) r.Y = (double)set.Value;
-                if (set.Id == enIdentificator.SID_ROI_W) r.Width = (double)set.Value;
-                if (set.Id == enIdentificator.SID_ROI_H) r.Height = (double)set.Value;
+                if (set.Id == enIdentificator.SID_ROI_X) r.X = set.Value;
+                if (set.Id == enIdentificator.SID_ROI_Y) r.Y = set.Value;
+                if (set.Id == enIdentificator.SID_ROI_W) r.Width = set.Value;
+                if (set.Id == enIdentificator.SID_ROI_H) r.Height = set.Value;
             }
 
             // File cameras always report origin 0,0; the size still comes from settings.

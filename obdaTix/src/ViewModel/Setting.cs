@@ -332,7 +332,7 @@ namespace obdaTix.ViewModel
 
                 // When several unit pairs share the camera's unit ID, the last match wins.
                 for (int i = 0; i < _unitPairs.Count; ++i)
-                    if (_unitPairs[i].id == (int)dCamSetting.ScalarObj.Unit)
+                    if (_unitPairs[i].id == dCamSetting.ScalarObj.Unit)
                         CurPairIndex = i;
             }
             else if (Type == enIdentificator.STID_ENUM)
@@ -442,16 +442,16 @@ namespace obdaTix.ViewModel
 
                 // The first pass only counts entries so the list can be sized. A capacity of at
                 // least 1 is used even when there are no entries.
-                int ii = 0;
+                int count = 0;
                 emunPairs.Reset();
                 while (emunPairs.End == 0)
                 {
-                    ii++;
+                    count++;
                     emunPairs.Next();
                 }
-                if (ii == 0) ii++;
+                if (count == 0) count++;
                 
-                _enumValues = new List<shExpos>(ii);
+                _enumValues = new List<shExpos>(count);
                 int i = 0;
                 _unitsOrEnumsName = new List<string>(2);
 
@@ -476,10 +476,10 @@ namespace obdaTix.ViewModel
 
                 List<Pair> emunPairs = dCamSetting.EnumObj.Values;
 
-                int ii = emunPairs.Count;
-                if (ii == 0) ii++;
+                int count = emunPairs.Count;
+                if (count == 0) count++;
 
-                _enumValues = new List<shExpos>(ii);
+                _enumValues = new List<shExpos>(count);
                 _unitsOrEnumsName = new List<string>(2);
 
                 for(int i = 0; i < emunPairs.Count; i++ )
@@ -542,7 +542,7 @@ namespace obdaTix.ViewModel
             {
                 if (Type == enIdentificator.STID_SCALAR)
                 {
-                    Unit2CurPairIndex((int)dCamSetting.ScalarObj.Unit);
+                    Unit2CurPairIndex(dCamSetting.ScalarObj.Unit);
                     Value = dCamSetting.ScalarObj.Value;
                 }
                 else if (Type == enIdentificator.STID_ENUM)
