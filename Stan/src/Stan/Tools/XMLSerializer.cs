@@ -64,8 +64,7 @@ namespace Stan.Tools
                     ser.Serialize(xmlTextWriter, input);
                     // The buffer is read while the writer is still open. With a UTF8Encoding that
                     // writes a byte order mark, the string can begin with U+FEFF.
-                    string str = Encoding.UTF8.GetString(memStm.ToArray());
-                    return str;
+                    return Encoding.UTF8.GetString(memStm.ToArray());
                 }
             }
         }

@@ -71,7 +71,7 @@ namespace Stan._Image
 
             for (int i = 0; i < len; ++i)
             {
-                var col = (ushort)((source[i]) >> shift);
+                var col = (ushort)(source[i] >> shift);
                 ++data[col];
                 // maxValue is tracked as the counts grow, so a second pass is not needed.
                 if (maxValue < data[col]) maxValue = data[col];
